@@ -20,6 +20,7 @@ using SkiaSharp.Views.Maui.Controls;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using System.Net.NetworkInformation;
+using Slider = Microsoft.Maui.Controls.Slider;
 namespace VGamepad
 {
     public partial class MainPage : ContentPage

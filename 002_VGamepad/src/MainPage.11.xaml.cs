@@ -119,6 +119,7 @@ namespace VGamepad
                         model.Purchases.Add(item);
                         actualCounter++;
                     }
+                    await Navigation.PushModalAsync(new HistoryPage(model.Purchases.ToList()));
 
                 }
             }

@@ -383,6 +383,9 @@ public partial class MainPage : ContentPage
                                 // on every successful pass, including passes that come from a
                                 // reset.
                                 ChangeBackground(controllerTheme.ToString());
+                                ReadApplyLocations();
+                                ReadApplyStick();
+                                AdjustXYBAButton();
 
                                 // With force feedback off, the pressure gauges and their canvases
                                 // are hidden and the fixed dead-zone markers are shown in their

@@ -802,7 +802,7 @@ public partial class MainPage : ContentPage
         {
             if (!continuousTouch)
             {
-                var config = await ShowAlertAsync("You can now continuously touch " + (ps ? "'Triangle Cross Square Circle'" : "'A B X Y'") + " buttons in any direction and improve your gaming experience.", "Continuous Touch");
+                await ShowAlertAsync("You can now continuously touch " + (ps ? "'Triangle Cross Square Circle'" : "'A B X Y'") + " buttons in any direction and improve your gaming experience.", "Continuous Touch");
             }
             SwitchContinuousTouch(true);
             RemoveSetting("ContinuousTouch");
@@ -906,7 +906,7 @@ public partial class MainPage : ContentPage
             if (e.value.StartsWith("error"))
             {
                 BodyTrackerSwitch.IsToggled = false;
-                var config = await ShowAlertAsync(e.value, "Warning");
+                await ShowAlertAsync(e.value, "Warning");
             }
             else if (e.value.StartsWith("status"))
             {

@@ -2,6 +2,7 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using Android.Util;
+using View = Android.Views.View;
 using Microsoft.Maui.Devices;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,87 @@
+// Stand-in for Microsoft.Maui.Controls.Compatibility (Xamarin.Forms-style renderers on Android): a ViewRenderer works as
+// the element's MAUI handler, its native control laid out in screen pixels at the element's place on the page.
+using System.ComponentModel;
+using Android.Content;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Controls.Platform;
+using Microsoft.Maui.Devices;
+using Microsoft.Maui.Graphics;
+using Microsoft.Maui.Handlers;
+using Microsoft.Maui.Hosting;
+
+namespace Microsoft.Maui.Controls.Compatibility
+{
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : Attribute
+    {
+        public ExportRendererAttribute(Type handler, Type target)
+        {
+        }
+    }
+}
+
+namespace Microsoft.Maui.Controls.Compatibility.Hosting
+{
+    public static class MauiHandlersCollectionExtensions
+    {
+        public static IMauiHandlersCollection AddCompatibilityRenderer(this IMauiHandlersCollection handlersCollection, Type controlType, Type rendererType)
+        {
+            handlersCollection.AddHandler(controlType, rendererType);
+            // Renderers take the Android context, so a registration that passes it takes the place of MAUI's.
+            handlersCollection.Add(ServiceDescriptor.Transient(controlType, _ => Activator.CreateInstance(rendererType, Android.App.Application.Context)));
+            return handlersCollection;
+        }
+    }
+}
+
+namespace Microsoft.Maui.Controls.Handlers.Compatibility
+{
+    public abstract class ViewRenderer<TElement, TNativeView> : ViewHandler<TElement, TNativeView>
+        where TElement : View
+        where TNativeView : Android.Views.View
+    {
+        protected ViewRenderer(Context context) : base(ViewMapper)
+        {
+            Context = context;
+        }
+
+        public Context Context { get; }
+
+        public TElement Element => VirtualView;
+
+        public TNativeView Control { get; private set; }
+
+        protected void SetNativeControl(TNativeView control) => Control = control;
+
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
+        {
+        }
+
+        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+        }
+
+        protected override TNativeView CreatePlatformView()
+        {
+            OnElementChanged(new ElementChangedEventArgs<TElement>(null, VirtualView));
+            VirtualView.PropertyChanged += OnElementPropertyChanged;
+            return Control;
+        }
+
+        public override Size GetDesiredSize(double widthConstraint, double heightConstraint) =>
+            new Size(Math.Max(VirtualView.WidthRequest, 0), Math.Max(VirtualView.HeightRequest, 0));
+
+        // Pixels at the element's absolute position on the page, so the native view's Left/Top are screen pixels.
+        public override void PlatformArrange(Rect frame)
+        {
+            double x = frame.X, y = frame.Y;
+            for (var parent = VirtualView.Parent as VisualElement; parent != null; parent = parent.Parent as VisualElement)
+            {
+                x += parent.X;
+                y += parent.Y;
+            }
+            var density = DeviceDisplay.MainDisplayInfo.Density;
+            Control.Layout((int)Math.Round(x * density), (int)Math.Round(y * density), (int)Math.Round((x + frame.Width) * density), (int)Math.Round((y + frame.Height) * density));
+        }
+    }
+}

@@ -1,0 +1,149 @@
+// Stand-in for Plugin.InAppBilling (billing service): a store account that has not paid.
+// It connects, lists the products asked for, owns no purchases and has no history; a purchase
+// attempt fails with PaymentNotAllowed, as a store answers for an account that cannot pay.
+// Only a test's own in-process call to InAppBillingStandIn.GivePurchase adds an owned purchase.
+// Each call prints "billing: <what>".
+namespace Plugin.InAppBilling
+{
+    public enum ItemType
+    {
+        Subscription
+    }
+
+    public enum PurchaseState
+    {
+        Purchased
+    }
+
+    public enum PurchaseError
+    {
+        AppStoreUnavailable,
+        BillingUnavailable,
+        PaymentInvalid,
+        PaymentNotAllowed
+    }
+
+    public class InAppBillingProduct
+    {
+        public string ProductId { get; set; }
+    }
+
+    public class InAppBillingPurchase
+    {
+        public string Id { get; set; }
+        public string ProductId { get; set; }
+        public string TransactionIdentifier { get; set; }
+        public string OriginalTransactionIdentifier { get; set; }
+        public string PurchaseToken { get; set; }
+        public string Payload { get; set; }
+        public bool AutoRenewing { get; set; }
+        public DateTime TransactionDateUtc { get; set; }
+        public bool? IsAcknowledged { get; set; }
+        public PurchaseState State { get; set; }
+    }
+
+    public class InAppBillingPurchaseException : Exception
+    {
+        public InAppBillingPurchaseException(PurchaseError error, string message) : base(message)
+        {
+            PurchaseError = error;
+        }
+
+        public PurchaseError PurchaseError { get; }
+    }
+
+    public static class CrossInAppBilling
+    {
+        public static bool IsSupported => true;
+
+        public static InAppBillingStandIn Current { get; } = new InAppBillingStandIn();
+    }
+
+    public class InAppBillingStandIn
+    {
+        static readonly List<InAppBillingPurchase> owned = new();
+
+        /// <summary>For tests only: the account now owns this purchase.</summary>
+        public static void GivePurchase(InAppBillingPurchase purchase)
+        {
+            lock (owned)
+            {
+                owned.Add(purchase);
+            }
+        }
+
+        internal static InAppBillingPurchase FindByToken(string token)
+        {
+            lock (owned)
+            {
+                return owned.FirstOrDefault(p => p.PurchaseToken == token);
+            }
+        }
+
+        public bool IsConnected { get; private set; }
+
+        public Task<bool> ConnectAsync()
+        {
+            Console.WriteLine("billing: connect");
+            IsConnected = true;
+            return Task.FromResult(true);
+        }
+
+        public Task DisconnectAsync()
+        {
+            Console.WriteLine("billing: disconnect");
+            IsConnected = false;
+            return Task.CompletedTask;
+        }
+
+        public Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds)
+        {
+            Console.WriteLine($"billing: products {string.Join(",", productIds)}");
+            return Task.FromResult<IEnumerable<InAppBillingProduct>>(productIds.Select(id => new InAppBillingProduct { ProductId = id }).ToList());
+        }
+
+        public Task<InAppBillingPurchase> PurchaseAsync(string productId, ItemType itemType)
+        {
+            Console.WriteLine($"billing: purchase {productId} not allowed");
+            return Task.FromException<InAppBillingPurchase>(new InAppBillingPurchaseException(PurchaseError.PaymentNotAllowed, "This account cannot make payments."));
+        }
+
+        public Task<IEnumerable<(string Id, bool Success)>> FinalizePurchaseAsync(params string[] transactionIdentifiers)
+        {
+            Console.WriteLine($"billing: finalize {string.Join(",", transactionIdentifiers)}");
+            var results = new List<(string, bool)>();
+            lock (owned)
+            {
+                foreach (var id in transactionIdentifiers)
+                {
+                    var purchase = owned.FirstOrDefault(p => p.TransactionIdentifier == id);
+                    if (purchase != null)
+                    {
+                        purchase.IsAcknowledged = true;
+                    }
+                    results.Add((id, purchase != null));
+                }
+            }
+            return Task.FromResult<IEnumerable<(string Id, bool Success)>>(results);
+        }
+
+        public Task<IEnumerable<InAppBillingPurchase>> GetPurchasesAsync(ItemType itemType)
+        {
+            return Task.FromResult(Owned("purchases"));
+        }
+
+        public Task<IEnumerable<InAppBillingPurchase>> GetPurchasesHistoryAsync(ItemType itemType)
+        {
+            return Task.FromResult(Owned("history"));
+        }
+
+        static IEnumerable<InAppBillingPurchase> Owned(string what)
+        {
+            lock (owned)
+            {
+                Console.WriteLine($"billing: {what} {owned.Count}");
+                return owned.ToList();
+            }
+        }
+    }
+}
