@@ -65,6 +65,7 @@ public partial class MainPage : ContentPage
                     Task.Run(() =>
                     {
                         ShowConnectedLED(false);
+                        DisconnectFromServer();
                         clientSocket.BeginConnect(new IPEndPoint(IPAddress.Parse(serverIPaddress.ToString()), currentPort), new AsyncCallback(ConnectCallback), clientSocket);
                         StartCommunicating("released:allall");
                         this.Dispatcher.StartTimer(TimeSpan.FromMilliseconds(500), () =>

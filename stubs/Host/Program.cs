@@ -137,7 +137,7 @@ void Touch(View view, string what, double x, double y)
 void Show(string name, View view)
 {
     var source = view switch { Image i => i.Source, ImageButton b => b.Source, _ => null };
-    var value = view switch { Switch s => s.IsToggled ? "on" : "off", Slider s => s.Value.ToString(CultureInfo.InvariantCulture), _ => "" };
+    var value = view switch { Switch s => s.IsToggled ? "on" : "off", Slider s => s.Value.ToString(CultureInfo.InvariantCulture), VGamepad.CustomControls.JoystickControl j => j.StickName, _ => "" };
     var bounds = view.Bounds;
     Console.WriteLine(string.Format(CultureInfo.InvariantCulture,
         "show {0} {1} visible={2} enabled={3} opacity={4} bg={5} value={6} source={7} classid={8} bounds={9},{10},{11},{12} text={13}",
