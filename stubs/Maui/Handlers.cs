@@ -18,7 +18,11 @@ namespace Microsoft.Maui.Platform
         {
             ["Add"] = (handler, view, arg) => ((LayoutHandlerUpdate)arg).View.ToHandler(handler.MauiContext),
             ["Insert"] = (handler, view, arg) => ((LayoutHandlerUpdate)arg).View.ToHandler(handler.MauiContext),
+            // As Android's requestLayout: a view whose measure is invalid has the screen laid out again.
+            [nameof(IView.InvalidateMeasure)] = (handler, view, arg) => LayoutRequested?.Invoke(),
         };
+
+        internal static Action LayoutRequested;
 
         public StandInViewHandler() : base(Mapper, Commands)
         {
@@ -37,9 +41,12 @@ namespace Microsoft.Maui.Platform
             }
         }
 
-        public override Size GetDesiredSize(double widthConstraint, double heightConstraint) =>
-            VirtualView is ICrossPlatformLayout layout ? layout.CrossPlatformMeasure(widthConstraint, heightConstraint)
-                : new Size(Dimension.IsExplicitSet(VirtualView.Width) ? VirtualView.Width : 0, Dimension.IsExplicitSet(VirtualView.Height) ? VirtualView.Height : 0);
+        // An explicit size wins over the measured one (as Android's exact measure spec), e.g. an empty banner view.
+        public override Size GetDesiredSize(double widthConstraint, double heightConstraint)
+        {
+            var size = VirtualView is ICrossPlatformLayout layout ? layout.CrossPlatformMeasure(widthConstraint, heightConstraint) : Size.Zero;
+            return new Size(Dimension.IsExplicitSet(VirtualView.Width) ? VirtualView.Width : size.Width, Dimension.IsExplicitSet(VirtualView.Height) ? VirtualView.Height : size.Height);
+        }
 
         public override void PlatformArrange(Rect frame) =>
             (VirtualView as ICrossPlatformLayout)?.CrossPlatformArrange(new Rect(0, 0, frame.Width, frame.Height));

@@ -25,7 +25,8 @@ namespace Microsoft.Maui
             window.ToHandler(context);
             var page = ((Window)window).Page;
             page.ToHandler(context);
-            page.MeasureInvalidated += (s, e) =>
+            page.MeasureInvalidated += (s, e) => StandInViewHandler.LayoutRequested();
+            StandInViewHandler.LayoutRequested = () =>
             {
                 if (!layoutPending)
                 {
