@@ -80,14 +80,16 @@ void Run(string[] w, string line)
         case "tilt": Essentials.Accelerometer.Feed((float)Number(w[1]), (float)Number(w[2]), (float)Number(w[3])); break;
         case "gyro": Essentials.Gyroscope.Feed((float)Number(w[1]), (float)Number(w[2]), (float)Number(w[3])); break;
         case "answer": Dialogs.Answer(string.Join(" ", w.Skip(1))); break;
-        case "show": Show(w[1], Find(w[1])); break;
+        case "show": Show(w[1], page.FindByName(w[1]) as Page ?? (VisualElement)Find(w[1])); break;
         case "sleep": instrumentation.CallActivityOnPause(activity); instrumentation.CallActivityOnStop(activity); break;
         case "resume": instrumentation.CallActivityOnResume(activity); break;
         default: Console.WriteLine($"unknown: {line}"); break;
     }
 }
 
-View Find(string name) => page.FindByName<View>(name) ?? throw new ArgumentException($"no element named {name}");
+// An element by x:Name, else by ClassId (the overlay images the app adds in code have only that).
+View Find(string name) => page.FindByName<View>(name) ?? page.GetVisualTreeDescendants().OfType<View>().FirstOrDefault(v => v.ClassId == name)
+    ?? throw new ArgumentException($"no element named {name}");
 
 double Number(string text) => double.Parse(text, CultureInfo.InvariantCulture);
 
@@ -134,9 +136,10 @@ void Touch(View view, string what, double x, double y)
     native.DispatchTouchEvent(MotionEvent.Obtain(downTime, now, action, (float)(native.Left + x * density), (float)(native.Top + y * density), 0));
 }
 
-void Show(string name, View view)
+void Show(string name, VisualElement view)
 {
-    var source = view switch { Image i => i.Source, ImageButton b => b.Source, _ => null };
+    var source = view switch { Image i => i.Source, ImageButton b => b.Source, Page p => p.BackgroundImageSource,
+        VGamepad.CustomControls.JoystickControl j => ImageSource.FromFile(j.StickName + ".png"), _ => null };
     var value = view switch { Switch s => s.IsToggled ? "on" : "off", Slider s => s.Value.ToString(CultureInfo.InvariantCulture), _ => "" };
     var bounds = view.Bounds;
     Console.WriteLine(string.Format(CultureInfo.InvariantCulture,
