@@ -34,7 +34,7 @@ public class StartTests
         foreach (var (name, shown) in new[] { ("SoundSwitch", "value=off"), ("HapticSwitch", "value=off"), ("ShockSwitch", "value=off"),
             ("ReverseSwitch", "value=on"), ("XaxisSwitch", "value=on"), ("XYBASwitch", "value=on"), ("MotionControlSwitch", "value=on"),
             ("MouseControlSwitch", "value=on"), ("SensitivitySlider", "value=4 "), ("JoyConSensitivitySlider", "value=3 "),
-            ("MouseSlider", "value=5 "), ("Guide", "source=PS.png"), ("JoystickControl", "value=stick3"), ("ServerIPValue", "text=127.0.0.1") })
+            ("MouseSlider", "value=5 "), ("Guide", "source=PS.png"), ("JoystickControl", "source=stick3.png"), ("ServerIPValue", "text=127.0.0.1") })
         {
             Assert.Contains(shown, Show(phone, name));
         }
@@ -57,7 +57,7 @@ public class StartTests
         using var phone = new Phone().Start();
         foreach (var (name, shown) in new[] { ("SoundSwitch", "value=on"), ("HapticSwitch", "value=on"), ("ShockSwitch", "value=on"),
             ("ReverseSwitch", "value=off"), ("XYBASwitch", "value=off"), ("SensitivitySlider", "value=0 "), ("Guide", "source=xbox.png"),
-            ("JoystickControl", "value=stick2") })
+            ("JoystickControl", "source=stick2.png") })
         {
             Assert.Contains(shown, Show(phone, name));
         }
