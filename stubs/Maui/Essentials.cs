@@ -111,7 +111,12 @@ namespace Phone
             return value is T t ? t : throw new InvalidCastException($"{key} is stored as {type.Name}");
         }
 
-        void Save() => File.WriteAllText(file, JsonSerializer.Serialize(values));
+        // As on Android, the new file replaces the old one only once it is written, so a kill mid-write keeps the old values.
+        void Save()
+        {
+            File.WriteAllText(file + ".new", JsonSerializer.Serialize(values));
+            File.Move(file + ".new", file, true);
+        }
     }
 
     class PhoneSecureStorage : ISecureStorage
@@ -158,7 +163,12 @@ namespace Phone
             }
         }
 
-        void Save() => File.WriteAllText(file, JsonSerializer.Serialize(values));
+        // As on Android, the new file replaces the old one only once it is written, so a kill mid-write keeps the old values.
+        void Save()
+        {
+            File.WriteAllText(file + ".new", JsonSerializer.Serialize(values));
+            File.Move(file + ".new", file, true);
+        }
     }
 
     class PhoneDeviceInfo : IDeviceInfo
