@@ -166,8 +166,9 @@ namespace Phone
         public string Model => "Pixel 7";
         public string Manufacturer => "Google";
         public string Name => "Pixel";
-        public string VersionString => "13";
-        public Version Version => new Version(13, 0);
+        // Android 13 unless $VGAMEPAD_ANDROID names another major version (the app branches on Android 13).
+        public Version Version => new Version(int.TryParse(Environment.GetEnvironmentVariable("VGAMEPAD_ANDROID"), out var major) ? major : 13, 0);
+        public string VersionString => Version.Major.ToString();
         public DevicePlatform Platform => DevicePlatform.Android;
         public DeviceIdiom Idiom => DeviceIdiom.Phone;
         public DeviceType DeviceType => DeviceType.Physical;

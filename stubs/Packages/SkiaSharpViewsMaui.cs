@@ -1,6 +1,7 @@
 // Replacement for SkiaSharp.Views.Maui (the MAUI view part of SkiaSharp, not served here):
 // SKCanvasView draws for real with SkiaSharp when the app invalidates it: it makes a surface of
-// the view's size in pixels, raises PaintSurface and disposes the surface.
+// the view's size in pixels, raises PaintSurface and disposes the surface. As on Android, a hidden
+// (gone) view is not drawn.
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Hosting;
@@ -38,7 +39,7 @@ namespace SkiaSharp.Views.Maui.Controls
         {
             var density = DeviceDisplay.MainDisplayInfo.Density > 0 ? DeviceDisplay.MainDisplayInfo.Density : 1;
             var info = new SKImageInfo((int)(Width * density), (int)(Height * density));
-            if (info.Width <= 0 || info.Height <= 0)
+            if (!IsVisible || info.Width <= 0 || info.Height <= 0)
             {
                 return;
             }
