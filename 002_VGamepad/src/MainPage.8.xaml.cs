@@ -442,6 +442,7 @@ public partial class MainPage : ContentPage
                     }
                     else
                     {
+                        adType = interstitial ? "interstitial" : "reward";
                         if (adType == "interstitial")
                         {
                             if (DeviceInfo.Platform == DevicePlatform.iOS)
