@@ -1,8 +1,8 @@
 // Stand-in for Google.Apis.AndroidPublisher.v3 (Google Play's billing server, subscription
 // look-up): it knows only purchases that a test gave the billing stand-in
 // (InAppBillingStandIn.GivePurchase), found by purchase token; such a subscription runs one month
-// from its transaction date. For any other token it answers "not purchased": a
-// SubscriptionPurchase whose ExpiryTimeMillis is null.
+// from its transaction date, an auto-renewing one renewed month by month. For any other token it
+// answers "not purchased": a SubscriptionPurchase whose ExpiryTimeMillis is null.
 using Google.Apis.AndroidPublisher.v3.Data;
 using Plugin.InAppBilling;
 
@@ -33,9 +33,14 @@ namespace Google.Apis.AndroidPublisher.v3
                 public Task<SubscriptionPurchase> ExecuteAsync()
                 {
                     var purchase = InAppBillingStandIn.FindByToken(token);
+                    var expiry = purchase?.TransactionDateUtc.AddMonths(1);
+                    while (purchase?.AutoRenewing == true && expiry < DateTime.UtcNow)
+                    {
+                        expiry = expiry.Value.AddMonths(1);
+                    }
                     return Task.FromResult(new SubscriptionPurchase
                     {
-                        ExpiryTimeMillis = purchase == null ? null : (long)(purchase.TransactionDateUtc.AddMonths(1) - DateTime.UnixEpoch).TotalMilliseconds,
+                        ExpiryTimeMillis = purchase == null ? null : (long)(expiry.Value - DateTime.UnixEpoch).TotalMilliseconds,
                         AutoRenewing = purchase?.AutoRenewing
                     });
                 }

@@ -82,11 +82,13 @@ namespace Plugin.InAppBilling
 
         public bool IsConnected { get; private set; }
 
-        public Task<bool> ConnectAsync()
+        // As the store's service binding, the connection completes later, not within the call.
+        public async Task<bool> ConnectAsync()
         {
             Console.WriteLine("billing: connect");
+            await Task.Yield();
             IsConnected = true;
-            return Task.FromResult(true);
+            return true;
         }
 
         public Task DisconnectAsync()
