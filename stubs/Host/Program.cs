@@ -87,7 +87,8 @@ void Run(string[] w, string line)
     }
 }
 
-View Find(string name) => page.FindByName<View>(name) ?? throw new ArgumentException($"no element named {name}");
+View Find(string name) => page.Navigation.ModalStack.Prepend(page).Select(p => p.FindByName<View>(name)).LastOrDefault(v => v != null)
+    ?? throw new ArgumentException($"no element named {name}");
 
 double Number(string text) => double.Parse(text, CultureInfo.InvariantCulture);
 
@@ -137,13 +138,21 @@ void Touch(View view, string what, double x, double y)
 void Show(string name, View view)
 {
     var source = view switch { Image i => i.Source, ImageButton b => b.Source, _ => null };
-    var value = view switch { Switch s => s.IsToggled ? "on" : "off", Slider s => s.Value.ToString(CultureInfo.InvariantCulture), _ => "" };
+    var value = view switch { Switch s => s.IsToggled ? "on" : "off", Slider s => s.Value.ToString(CultureInfo.InvariantCulture), ItemsView l => Rows(l), _ => "" };
     var bounds = view.Bounds;
     Console.WriteLine(string.Format(CultureInfo.InvariantCulture,
         "show {0} {1} visible={2} enabled={3} opacity={4} bg={5} value={6} source={7} classid={8} bounds={9},{10},{11},{12} text={13}",
         name, view.GetType().Name, view.IsVisible, view.IsEnabled, view.Opacity, view.BackgroundColor?.ToArgbHex(true) ?? "none",
         value, (source as FileImageSource)?.File ?? source?.ToString(), view.ClassId, bounds.X, bounds.Y, bounds.Width, bounds.Height, (view as IText)?.Text));
 }
+
+// A list's rows as its item template makes them: each row's label texts, rows split by " ; ".
+string Rows(ItemsView list) => string.Join(" ; ", (list.ItemsSource ?? Array.Empty<object>()).Cast<object>().Select(item =>
+{
+    var row = (View)list.ItemTemplate.CreateContent();
+    row.BindingContext = item;
+    return string.Join(" ", row.GetVisualTreeDescendants().OfType<Label>().Select(l => l.Text));
+}));
 
 void WatchLed(string name, string text)
 {

@@ -23,6 +23,7 @@ namespace Microsoft.Maui
         public override void OnCreate()
         {
             Phone.Essentials.Install();
+            Controls.DependencyService.RegisterSingleton<Controls.Internals.IFontNamedSizeService>(new Phone.FontSizes());
             Services = CreateMauiApp().Services;
             IPlatformApplication.Current = this;
             Application = Services.GetRequiredService<IApplication>();
