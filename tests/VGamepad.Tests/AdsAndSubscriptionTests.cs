@@ -1,0 +1,223 @@
+using System.Globalization;
+using System.Text.Json;
+using Xunit;
+
+namespace VGamepad.Tests;
+
+public class AdsAndSubscriptionTests
+{
+    // What an earlier run left: no continuous-touch advert (its alert would take the answers) and, unless a test
+    // wants it, no guide.
+    static readonly (string, object) Advertized = ("AdvertizeContiousTouch", true), Guided = ("Guided", true);
+
+    /// <summary>The app's stored setting, as its preferences file holds it (null when absent).</summary>
+    static string Stored(Phone phone, string key)
+    {
+        for (int i = 0; ; i++)
+        {
+            try
+            {
+                var values = JsonSerializer.Deserialize<Dictionary<string, string[]>>(File.ReadAllText(Path.Combine(phone.Data, "preferences.json")));
+                return values.TryGetValue("\n" + key, out var value) ? value[1] : null;
+            }
+            catch (Exception) when (i < 20)
+            {
+                Thread.Sleep(100);
+            }
+        }
+    }
+
+    static void WaitStored(Phone phone, string key, string value)
+    {
+        var end = DateTime.Now.AddSeconds(20);
+        while (Stored(phone, key) != value && DateTime.Now < end)
+        {
+            Thread.Sleep(100);
+        }
+        Assert.Equal(value, Stored(phone, key));
+    }
+
+    /// <summary>The host's answer to `show NAME`.</summary>
+    static string Show(Phone phone, string name)
+    {
+        var mark = phone.Host.Count;
+        phone.Host.Send("show " + name);
+        return phone.Host.WaitFor("show " + name + " ", mark);
+    }
+
+    /// <summary>A phone whose billing account owns an auto-renewing subscription bought at that date (tests/PaidPhone).</summary>
+    static void StartPaid(Phone phone, DateTime bought)
+    {
+        phone.Host?.Dispose();
+        phone.Host = new Started("PaidPhone", bought.ToString("O"), new() { ["VGAMEPAD_DATA"] = phone.Data });
+        phone.Host.WaitFor("ready");
+    }
+
+    [Fact]
+    public void FreeModeShowsTheBannerAndAdsByTurnsAndOffersTheSubscriptionOnce()
+    {
+        using var phone = new Phone().WithServer().Paired().WithSettings(Advertized, Guided, ("NumberOfSuccess", 2)).Start();
+        var host = phone.Host;
+        Assert.True(host.Saw("ad: banner ANDROID_BANNER_AD_UNIT_ID"));
+        host.WaitFor("led green");
+        host.Send("click XboxNoneThemeButton");
+        host.WaitFor("ad: load interstitial");
+        host.Send("press A", "release A");
+        host.WaitFor("ad: load rewarded");
+        host.Send("press B", "release B");
+        host.WaitFor("ad: show interstitial");
+        host.WaitFor("ad: closed interstitial");
+        var offer = host.Count;
+        host.WaitFor("dialog: Subscribe! | Please subscribe to remove ads", offer);
+        host.Send("answer Maybe Later");
+        var mark = host.Count;
+        host.Send("click XboxNoneThemeButton");
+        host.WaitFor("ad: load interstitial", mark);
+        host.Send("press X", "release X");
+        host.WaitFor("ad: show rewarded", mark);
+        host.WaitFor("ad: closed rewarded", mark);
+        Thread.Sleep(1500);
+        Assert.False(host.Saw("dialog: Subscribe!", mark));
+    }
+
+    [Fact]
+    public void UnpaidAccountCannotSubscribeRestoresNothingAndIsAskedToSubscribeAfterTheTrial()
+    {
+        var trialStart = DateTime.Now.AddDays(-4);
+        using var phone = new Phone().WithServer().Paired().WithSettings(Advertized, Guided, ("FirstSuccessUse", trialStart)).Start();
+        var host = phone.Host;
+        host.WaitFor("billing: disconnect");
+        Assert.Contains("visible=True", Show(phone, "AdMobViewer"));
+
+        host.Send("click RemoveAdsButton");
+        host.WaitFor("sheet: Subscribe to VGamepad for $1.99 per month");
+        host.Send("answer Yes");
+        host.WaitFor("dialog: Error | Payment does not seem to be enabled/allowed, please try again.");
+        host.Send("answer Ok");
+        host.WaitFor("dialog: Nothing returned");
+        host.Send("answer OK");
+
+        foreach (var button in new[] { "RestoreSubButton", "SubHistoryButton" })
+        {
+            var mark = host.Count;
+            host.Send("click " + button);
+            host.WaitFor("dialog: Nothing returned | Looks like we couldn't find any subscription.", mark);
+            host.Send("answer OK");
+        }
+        host.Send("click ManageSubsButton");
+        host.WaitFor("open https://play.google.com/store/account/subscriptions");
+
+        host.WaitFor("led green");
+        host.Send("click XboxNoneThemeButton");
+        host.WaitFor("dialog: Support Us Please | If you are enjoying VGamepad and like to support us, please subscribe");
+        host.Send("answer Ok");
+        var sheet = host.Count;
+        Assert.Contains("VGamepad cannot be used for free!", host.WaitFor("sheet: Subscribe to VGamepad", sheet));
+    }
+
+    /// <summary>
+    /// Restore verifies the subscription with Google Play, finalizes it and rolls its expiry forward from the
+    /// purchase date month by month past today, plus five days; history lists it in MainPage's list and HistoryPage;
+    /// the next start verifies it and stays without ads.
+    /// </summary>
+    [Fact]
+    public void GivenSubscriptionIsRestoredWithItsExpiryRolledForwardListedAndVerifiedAtStart()
+    {
+        var bought = DateTime.UtcNow.Date.AddDays(-70);
+        using var phone = new Phone().WithServer().Paired().WithSettings(Advertized, Guided);
+        StartPaid(phone, bought);
+        var host = phone.Host;
+        host.Send("click RestoreSubButton");
+        host.WaitFor("dialog: Thank you | Purchase Finalized Successfully.");
+        host.Send("answer OK");
+        host.WaitFor("dialog: Status Refreshed!");
+        var mark = host.Count;
+        host.Send("answer OK");
+        host.WaitFor("billing: disconnect", mark);
+        Assert.Equal(bought.AddMonths(3).AddDays(5), DateTime.Parse(Stored(phone, "SubExpirationDate"), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind));
+        Assert.Contains("visible=False", Show(phone, "AdMobViewer"));
+
+        mark = host.Count;
+        host.Send("click SubHistoryButton");
+        host.WaitFor("billing: purchases 1", mark);
+        host.WaitFor("billing: disconnect", mark);
+        Thread.Sleep(500);
+        Assert.Contains("value=Purchased vgamepad_monthly", Show(phone, "PurchasesList"));
+        Assert.Contains("value=Purchased vgamepad_monthly", Show(phone, "HistoryList"));
+
+        StartPaid(phone, bought);
+        phone.Host.WaitFor("billing: purchases 1");
+        phone.Host.WaitFor("billing: disconnect");
+        Assert.Contains("visible=False", Show(phone, "AdMobViewer"));
+        Assert.False(phone.Host.Saw("ad: load"));
+    }
+
+    [Fact]
+    public void EleventhSuccessAsksForAReviewOnce()
+    {
+        using var phone = new Phone().WithServer().Paired().WithSettings(Advertized, Guided, ("NumberOfSuccess", 10)).Start();
+        phone.Host.WaitFor("dialog: Review | Please show your support by leaving us a 5 star review.");
+        phone.Host.WaitFor("store: open review page");
+        WaitStored(phone, "Reviewed", "true");
+        phone.Restart();
+        WaitStored(phone, "NumberOfSuccess", "12");
+        Assert.False(phone.Host.Saw("store: "));
+        Assert.False(phone.Host.Saw("dialog: Review"));
+    }
+
+    [Fact]
+    public void HelpMouseInstructionsAndTheGuideOpenTheirAddresses()
+    {
+        using var phone = new Phone().WithServer().Paired().WithSettings(Advertized).Start();
+        var host = phone.Host;
+        host.Send("click HelpButton");
+        host.WaitFor("open https://vgamepad.example/help");
+        host.Send("toggle MouseControlSwitch on");
+        host.WaitFor("dialog: Mouse Keyboard");
+        host.Send("answer Yes");
+        host.WaitFor("open https://github.com/GarvaRix/VGamepad/blob/master/MouseKeyboard-Instruction-Windows.pdf");
+        // The guide comes 100 s after the start.
+        host.WaitFor("open https://vgamepad.example/VGamepad-Instruction.pdf", seconds: 120);
+        WaitStored(phone, "Guided", "True");
+    }
+
+    [Theory]
+    [InlineData(1, false)]
+    [InlineData(-1, true)]
+    public void StoredSubscriptionIsValidUntilItsExpiry(int days, bool refreshAsked)
+    {
+        using var phone = new Phone().WithServer().Paired()
+            .WithSettings(Advertized, Guided, ("CheckSubStatus", true), ("HasPurchasedSub", true), ("SubExpirationDate", DateTime.UtcNow.AddDays(days)))
+            .Start();
+        phone.Host.WaitFor("billing: history 0");
+        if (refreshAsked)
+        {
+            phone.Host.WaitFor("dialog: Subscription Status Refresh");
+            WaitStored(phone, "CheckSubStatus", "False");
+        }
+        else
+        {
+            phone.Host.WaitFor("billing: disconnect");
+            Assert.False(phone.Host.Saw("Subscription Status Refresh"));
+        }
+    }
+
+    [Fact]
+    public void SubscriptionTimeIsOneCalendarMonth()
+    {
+        Assert.Equal(new DateTime(2028, 2, 29, 10, 0, 0), Global.AddSubTime(new DateTime(2028, 1, 31, 10, 0, 0)));
+    }
+
+    /// <summary>The LED turns green on every send (each second), but a start counts one success.</summary>
+    [Fact]
+    public void EachStartCountsOneSuccess()
+    {
+        using var phone = new Phone().WithServer().Paired().WithSettings(Advertized, Guided).Start();
+        var mark = phone.Server.Count;
+        phone.Server.WaitFor($"{phone.Device}@MouseOff~", mark);
+        Thread.Sleep(3000);
+        Assert.Equal("1", Stored(phone, "NumberOfSuccess"));
+        phone.Restart();
+        WaitStored(phone, "NumberOfSuccess", "2");
+    }
+}
