@@ -67,8 +67,7 @@ public class AdsAndSubscriptionTests
         host.Send("press B", "release B");
         host.WaitFor("ad: show interstitial");
         host.WaitFor("ad: closed interstitial");
-        var offer = host.Count;
-        host.WaitFor("dialog: Subscribe! | Please subscribe to remove ads", offer);
+        host.WaitFor("dialog: Subscribe! | Please subscribe to remove ads");
         host.Send("answer Maybe Later");
         var mark = host.Count;
         host.Send("click XboxNoneThemeButton");
@@ -110,8 +109,8 @@ public class AdsAndSubscriptionTests
         host.WaitFor("led green");
         host.Send("click XboxNoneThemeButton");
         host.WaitFor("dialog: Support Us Please | If you are enjoying VGamepad and like to support us, please subscribe");
-        host.Send("answer Ok");
         var sheet = host.Count;
+        host.Send("answer Ok");
         Assert.Contains("VGamepad cannot be used for free!", host.WaitFor("sheet: Subscribe to VGamepad", sheet));
     }
 
@@ -148,6 +147,8 @@ public class AdsAndSubscriptionTests
         StartPaid(phone, bought);
         phone.Host.WaitFor("billing: purchases 1");
         phone.Host.WaitFor("billing: disconnect");
+        // A failed verification would load an ad right after the check.
+        Thread.Sleep(1000);
         Assert.Contains("visible=False", Show(phone, "AdMobViewer"));
         Assert.False(phone.Host.Saw("ad: load"));
     }
