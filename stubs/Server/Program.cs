@@ -59,7 +59,9 @@ _ = Task.Run(async () =>
 {
     while (true)
     {
-        _ = Serve(await listener.AcceptSocketAsync());
+        // Each phone is read on its own task, so a phone that keeps sending never holds up the next one.
+        var phone = await listener.AcceptSocketAsync();
+        _ = Task.Run(() => Serve(phone));
     }
 });
 
@@ -104,6 +106,9 @@ async Task Serve(Socket socket)
         while ((count = await socket.ReceiveAsync(buffer)) > 0)
         {
             text += Encoding.ASCII.GetString(buffer, 0, count);
+            // A phone's socket connected again after Disconnect(true) first sends its last receive buffer (the
+            // last message it got, padded with NULs): .NET's ConnectAsync reuses that buffer. It is no message.
+            text = text.Substring(text.LastIndexOf('\0') + 1);
             while (text.Length > 0)
             {
                 if (text[0] == ' ')
