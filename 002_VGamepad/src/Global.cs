@@ -67,7 +67,7 @@ public static class Global
 
     public static string[] GetProducts(bool isIos)
     {
-        return isIos ? new[] { "com.garvarix.vgamepad.monthly" } : new[] { "vgamepad_monthly" };
+        return isIos ? new[] { "vgamepad.monthly" } : new[] { "vgamepad_monthly" };
     }
 
     /// <summary>

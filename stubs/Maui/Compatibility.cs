@@ -27,7 +27,8 @@ namespace Microsoft.Maui.Controls.Compatibility.Hosting
         public static IMauiHandlersCollection AddCompatibilityRenderer(this IMauiHandlersCollection handlersCollection, Type controlType, Type rendererType)
         {
             handlersCollection.AddHandler(controlType, rendererType);
-            // Renderers take the Android context, so a registration that passes it takes the place of MAUI's.
+            // MAUI finds the element's handler type by the registration above; the one after it, which passes the Android
+            // context that renderers take, is the one that makes it.
             handlersCollection.Add(ServiceDescriptor.Transient(controlType, _ => Activator.CreateInstance(rendererType, Android.App.Application.Context)));
             return handlersCollection;
         }

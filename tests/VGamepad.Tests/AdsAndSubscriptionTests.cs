@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.Text.Json;
 using Xunit;
 
 namespace VGamepad.Tests;
@@ -10,39 +9,14 @@ public class AdsAndSubscriptionTests
     // wants it, no guide.
     static readonly (string, object) Advertized = ("AdvertizeContiousTouch", true), Guided = ("Guided", true);
 
-    /// <summary>The app's stored setting, as its preferences file holds it (null when absent).</summary>
-    static string Stored(Phone phone, string key)
-    {
-        for (int i = 0; ; i++)
-        {
-            try
-            {
-                var values = JsonSerializer.Deserialize<Dictionary<string, string[]>>(File.ReadAllText(Path.Combine(phone.Data, "preferences.json")));
-                return values.TryGetValue("\n" + key, out var value) ? value[1] : null;
-            }
-            catch (Exception) when (i < 20)
-            {
-                Thread.Sleep(100);
-            }
-        }
-    }
-
     static void WaitStored(Phone phone, string key, string value)
     {
         var end = DateTime.Now.AddSeconds(20);
-        while (Stored(phone, key) != value && DateTime.Now < end)
+        while (phone.Stored(key) != value && DateTime.Now < end)
         {
             Thread.Sleep(100);
         }
-        Assert.Equal(value, Stored(phone, key));
-    }
-
-    /// <summary>The host's answer to `show NAME`.</summary>
-    static string Show(Phone phone, string name)
-    {
-        var mark = phone.Host.Count;
-        phone.Host.Send("show " + name);
-        return phone.Host.WaitFor("show " + name + " ", mark);
+        Assert.Equal(value, phone.Stored(key));
     }
 
     /// <summary>A phone whose billing account owns an auto-renewing subscription bought at that date (tests/PaidPhone).</summary>
@@ -86,7 +60,7 @@ public class AdsAndSubscriptionTests
         using var phone = new Phone().WithServer().Paired().WithSettings(Advertized, Guided, ("FirstSuccessUse", trialStart)).Start();
         var host = phone.Host;
         host.WaitFor("billing: disconnect");
-        Assert.Contains("visible=True", Show(phone, "AdMobViewer"));
+        Assert.Contains("visible=True", phone.Show("AdMobViewer"));
 
         host.Send("click RemoveAdsButton");
         host.WaitFor("sheet: Subscribe to VGamepad for $1.99 per month");
@@ -133,23 +107,23 @@ public class AdsAndSubscriptionTests
         var mark = host.Count;
         host.Send("answer OK");
         host.WaitFor("billing: disconnect", mark);
-        Assert.Equal(bought.AddMonths(3).AddDays(5), DateTime.Parse(Stored(phone, "SubExpirationDate"), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind));
-        Assert.Contains("visible=False", Show(phone, "AdMobViewer"));
+        Assert.Equal(bought.AddMonths(3).AddDays(5), DateTime.Parse(phone.Stored("SubExpirationDate"), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind));
+        Assert.Contains("visible=False", phone.Show("AdMobViewer"));
 
         mark = host.Count;
         host.Send("click SubHistoryButton");
         host.WaitFor("billing: purchases 1", mark);
         host.WaitFor("billing: disconnect", mark);
         Thread.Sleep(500);
-        Assert.Contains("value=Purchased vgamepad_monthly", Show(phone, "PurchasesList"));
-        Assert.Contains("value=Purchased vgamepad_monthly", Show(phone, "HistoryList"));
+        Assert.Contains("value=Purchased vgamepad_monthly", phone.Show("PurchasesList"));
+        Assert.Contains("value=Purchased vgamepad_monthly", phone.Show("HistoryList"));
 
         StartPaid(phone, bought);
         phone.Host.WaitFor("billing: purchases 1");
         phone.Host.WaitFor("billing: disconnect");
         // A failed verification would load an ad right after the check.
         Thread.Sleep(1000);
-        Assert.Contains("visible=False", Show(phone, "AdMobViewer"));
+        Assert.Contains("visible=False", phone.Show("AdMobViewer"));
         Assert.False(phone.Host.Saw("ad: load"));
     }
 
@@ -217,7 +191,7 @@ public class AdsAndSubscriptionTests
         var mark = phone.Server.Count;
         phone.Server.WaitFor($"{phone.Device}@MouseOff~", mark);
         Thread.Sleep(3000);
-        Assert.Equal("1", Stored(phone, "NumberOfSuccess"));
+        Assert.Equal("1", phone.Stored("NumberOfSuccess"));
         phone.Restart();
         WaitStored(phone, "NumberOfSuccess", "2");
     }

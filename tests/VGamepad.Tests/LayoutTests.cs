@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.Text.Json;
 using Xunit;
 
 namespace VGamepad.Tests;
@@ -10,36 +9,9 @@ namespace VGamepad.Tests;
 /// </summary>
 public class LayoutTests
 {
-    /// <summary>The line the host prints for `show NAME`.</summary>
-    static string Show(Phone phone, string name)
-    {
-        var from = phone.Host.Count;
-        phone.Host.Send("show " + name);
-        return phone.Host.WaitFor($"show {name} ", from);
-    }
-
     /// <summary>The element's x, y, width and height.</summary>
     static double[] Bounds(Phone phone, string name) =>
-        Show(phone, name).Split("bounds=")[1].Split(' ')[0].Split(',').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
-
-    /// <summary>A setting as the app stored it (null when absent), once the host has run the lines sent before.</summary>
-    static string Stored(Phone phone, string key)
-    {
-        Show(phone, "mainPage");
-        for (var attempt = 0; ; attempt++)
-        {
-            try
-            {
-                var stored = JsonSerializer.Deserialize<Dictionary<string, string[]>>(File.ReadAllText(Path.Combine(phone.Data, "preferences.json")));
-                return stored.TryGetValue("\n" + key, out var value) ? value[1] : null;
-            }
-            catch (Exception) when (attempt < 5)
-            {
-                // The app was writing the file just then.
-                Thread.Sleep(100);
-            }
-        }
-    }
+        phone.Show(name).Split("bounds=")[1].Split(' ')[0].Split(',').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
 
     static void AssertSameBounds(double[] expected, double[] actual)
     {
@@ -58,18 +30,18 @@ public class LayoutTests
         phone.Host.Send("click PSNoneThemeButton");
         phone.Server.WaitFor($"registered {device} ps android", from);
         // "psnone" from the button, "PSnone.png" from a later pass of the app's layout: the same picture on Android.
-        Assert.Contains("source=psnone", Show(phone, "mainPage").ToLowerInvariant());
-        Assert.Contains("source=PS.png ", Show(phone, "Guide"));
-        Assert.Contains("visible=True", Show(phone, "Touchpad"));
-        Assert.Equal("PSnone.png", Stored(phone, "ControllerTheme"));
+        Assert.Contains("source=psnone", phone.Show("mainPage").ToLowerInvariant());
+        Assert.Contains("source=PS.png ", phone.Show("Guide"));
+        Assert.Contains("visible=True", phone.Show("Touchpad"));
+        Assert.Equal("PSnone.png", phone.Stored("ControllerTheme"));
 
         from = phone.Server.Count;
         // PSNone sets its picture once more after 200 ms.
         phone.Host.Send("wait 300", "click GreenThemeButton");
         phone.Server.WaitFor($"registered {device} xbox android", from);
-        Assert.Contains("source=XboxOneSGreen.png ", Show(phone, "mainPage"));
-        Assert.Contains("source=xbox.png ", Show(phone, "Guide"));
-        Assert.Equal("XboxOneSGreen.png", Stored(phone, "ControllerTheme"));
+        Assert.Contains("source=XboxOneSGreen.png ", phone.Show("mainPage"));
+        Assert.Contains("source=xbox.png ", phone.Show("Guide"));
+        Assert.Equal("XboxOneSGreen.png", phone.Stored("ControllerTheme"));
     }
 
     [Fact]
@@ -87,12 +59,12 @@ public class LayoutTests
         Assert.InRange(moved[1] + moved[3], Bounds(phone, "AdMobViewer")[1] - 4, Bounds(phone, "AdMobViewer")[1]);
 
         phone.Host.Send("click Save");
-        var saved = Stored(phone, "XBOXnone.png_LB").Split(',').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+        var saved = phone.Stored("XBOXnone.png_LB").Split(',').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
         AssertSameBounds(new[] { moved[2], moved[3], moved[0], moved[1] }, saved);
         Assert.Equal((int)moved[2] / 2, saved[4]);
 
         phone.Host.Send("click ResetButton");
-        Assert.Null(Stored(phone, "XBOXnone.png_LB"));
+        Assert.Null(phone.Stored("XBOXnone.png_LB"));
         Assert.NotEqual(moved[1], Bounds(phone, "LB")[1]);
     }
 
@@ -102,15 +74,15 @@ public class LayoutTests
         using var phone = new Phone().WithServer().Paired().Start();
         phone.Host.WaitFor("led green");
         phone.Host.Send("click SettingButton", "click StickGalleryButton");
-        Assert.Contains("visible=True", Show(phone, "StickLayout"));
+        Assert.Contains("visible=True", phone.Show("StickLayout"));
         var from = phone.Host.Count;
         phone.Host.Send("tap stick3");
         phone.Host.WaitFor("ad: load interstitial", from);
-        Assert.Contains("source=stick3.png ", Show(phone, "JoystickControl"));
-        Assert.Contains("source=stick3.png ", Show(phone, "JoystickControl2"));
-        Assert.Contains("visible=False", Show(phone, "StickLayout"));
-        Assert.Contains("visible=False", Show(phone, "MyLayout"));
-        Assert.Equal("stick3", Stored(phone, "XBOXnone.png_Stick"));
+        Assert.Contains("source=stick3.png ", phone.Show("JoystickControl"));
+        Assert.Contains("source=stick3.png ", phone.Show("JoystickControl2"));
+        Assert.Contains("visible=False", phone.Show("StickLayout"));
+        Assert.Contains("visible=False", phone.Show("MyLayout"));
+        Assert.Equal("stick3", phone.Stored("XBOXnone.png_Stick"));
     }
 
     [Fact]
@@ -118,13 +90,13 @@ public class LayoutTests
     {
         using var phone = new Phone().Start();
         phone.Host.Send("click SettingButton");
-        Assert.Contains("visible=True", Show(phone, "MyLayout"));
-        Assert.Contains("enabled=False", Show(phone, "A"));
+        Assert.Contains("visible=True", phone.Show("MyLayout"));
+        Assert.Contains("enabled=False", phone.Show("A"));
         phone.Host.Send("toggle SoundSwitch off", "toggle HapticSwitch off", "click CloseSettingsButton");
-        Assert.Contains("visible=False", Show(phone, "MyLayout"));
-        Assert.Contains("enabled=True", Show(phone, "A"));
-        Assert.Equal("False", Stored(phone, "HasSound"));
-        Assert.Equal("False", Stored(phone, "HasHaptic"));
+        Assert.Contains("visible=False", phone.Show("MyLayout"));
+        Assert.Contains("enabled=True", phone.Show("A"));
+        Assert.Equal("False", phone.Stored("HasSound"));
+        Assert.Equal("False", phone.Stored("HasHaptic"));
     }
 
     [Fact]
@@ -146,7 +118,7 @@ public class LayoutTests
         // Buttons and image buttons keep their corner radius as a fifth field.
         foreach (var (key, fields) in new[] { ("A", 5), ("Rec", 5), ("JoystickControl", 4), ("PressureControl2", 4), ("LT", 5), ("canvas2", 4), ("NavigationButton", 4) })
         {
-            Assert.Equal(fields, Stored(phone, "XBOXnone.png_" + key).Split(',').Length);
+            Assert.Equal(fields, phone.Stored("XBOXnone.png_" + key).Split(',').Length);
         }
 
         phone.Restart();
@@ -163,10 +135,10 @@ public class LayoutTests
     {
         using var phone = new Phone().WithSettings(("HasSound", false), ("ControllerTheme", "PSGold.png"), ("PSGold.png_Stick", "stick4")).Start();
         phone.Host.Send("wait 1000");
-        Assert.Contains("value=off", Show(phone, "SoundSwitch"));
-        Assert.Contains("value=on", Show(phone, "HapticSwitch"));
-        Assert.Contains("source=PSGold.png ", Show(phone, "mainPage"));
-        Assert.Contains("source=PS.png ", Show(phone, "Guide"));
-        Assert.Contains("source=stick4.png ", Show(phone, "JoystickControl"));
+        Assert.Contains("value=off", phone.Show("SoundSwitch"));
+        Assert.Contains("value=on", phone.Show("HapticSwitch"));
+        Assert.Contains("source=PSGold.png ", phone.Show("mainPage"));
+        Assert.Contains("source=PS.png ", phone.Show("Guide"));
+        Assert.Contains("source=stick4.png ", phone.Show("JoystickControl"));
     }
 }

@@ -143,6 +143,33 @@ sealed class Phone : IDisposable
         return Start();
     }
 
+    /// <summary>The line the host prints for `show NAME`.</summary>
+    public string Show(string name)
+    {
+        var mark = Host.Count;
+        Host.Send("show " + name);
+        return Host.WaitFor($"show {name} ", mark);
+    }
+
+    /// <summary>A setting as the app stored it (null when absent), once the host has run the lines sent before.</summary>
+    public string Stored(string key)
+    {
+        Show("mainPage");
+        for (var attempt = 0; ; attempt++)
+        {
+            try
+            {
+                var stored = JsonSerializer.Deserialize<Dictionary<string, string[]>>(File.ReadAllText(Path.Combine(Data, "preferences.json")));
+                return stored.TryGetValue("\n" + key, out var value) ? value[1] : null;
+            }
+            catch (Exception) when (attempt < 20)
+            {
+                // The app was writing the file just then.
+                Thread.Sleep(100);
+            }
+        }
+    }
+
     /// <summary>The device name the app registered with, after a paired start.</summary>
     public string Device => Server.WaitFor("registered ").Split(' ')[1];
 

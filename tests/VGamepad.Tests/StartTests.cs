@@ -4,14 +4,6 @@ namespace VGamepad.Tests;
 
 public class StartTests
 {
-    /// <summary>Sends `show NAME` and returns the line the host prints for it.</summary>
-    static string Show(Phone phone, string name)
-    {
-        var mark = phone.Host.Count;
-        phone.Host.Send("show " + name);
-        return phone.Host.WaitFor($"show {name} ", mark);
-    }
-
     [Fact]
     public void SecondStartReadsBackWhatTheFirstSaved()
     {
@@ -23,7 +15,7 @@ public class StartTests
             "toggle XaxisSwitch on", "toggle MotionControlSwitch on", "slide SensitivitySlider 4", "slide JoyConSensitivitySlider 3",
             "slide MouseSlider 5", "toggle MouseControlSwitch on", "answer No", "toggle XYBASwitch on", "answer Ok",
             "click PSBlackThemeButton", "tap stick3");
-        Show(phone, "JoystickControl");
+        phone.Show("JoystickControl");
         phone.Server.WaitFor($"registered {device} ps");
         var mark = phone.Server.Count;
 
@@ -36,7 +28,7 @@ public class StartTests
             ("MouseControlSwitch", "value=on"), ("SensitivitySlider", "value=4 "), ("JoyConSensitivitySlider", "value=3 "),
             ("MouseSlider", "value=5 "), ("Guide", "source=PS.png"), ("JoystickControl", "source=stick3.png"), ("ServerIPValue", "text=127.0.0.1") })
         {
-            Assert.Contains(shown, Show(phone, name));
+            Assert.Contains(shown, phone.Show(name));
         }
     }
 
@@ -48,7 +40,7 @@ public class StartTests
     {
         // A stored true/false is the old on/off setting; a number is the slider's value.
         using var phone = new Phone().WithSettings(("MinSensitivity", stored)).Start();
-        Assert.Contains($"value={value} ", Show(phone, "SensitivitySlider"));
+        Assert.Contains($"value={value} ", phone.Show("SensitivitySlider"));
     }
 
     [Fact]
@@ -59,7 +51,7 @@ public class StartTests
             ("ReverseSwitch", "value=off"), ("XYBASwitch", "value=off"), ("SensitivitySlider", "value=0 "), ("Guide", "source=xbox.png"),
             ("JoystickControl", "source=stick2.png") })
         {
-            Assert.Contains(shown, Show(phone, name));
+            Assert.Contains(shown, phone.Show(name));
         }
     }
 }
