@@ -55,7 +55,8 @@ public partial class MainPage : ContentPage
         AdvertizeContiousTouchObject, continuousTouchObject, guidedObject, bodyTrackerFirstTimeUseObject, MouseControlSwitchObject, numberOfSuccessObject, reviewedObject, location;
     object _controllerTheme;
     // Applying a theme also applies its look: the Xbox or PS guide (which re-registers the device when
-    // the look flips) and the "none" themes' plain background.
+    // the look flips) and the pictures on the controls of the "none" themes' plain background. Before the
+    // first layout FixLayout puts the pictures up.
     object controllerTheme
     {
         get => _controllerTheme;
@@ -63,6 +64,10 @@ public partial class MainPage : ContentPage
         {
             _controllerTheme = value;
             ShowHideGuide(value?.ToString().ToLower().Contains("xbox") ?? true);
+            if (screenWidth > 0)
+            {
+                SetThemeImages();
+            }
         }
     }
     bool noBackground => controllerTheme?.ToString().ToLower().Contains("none") == true;
@@ -176,6 +181,24 @@ public partial class MainPage : ContentPage
             }
         }
         return null;
+    }
+
+    /// <summary>
+    /// A theme without a background shows a picture on each control, with the controls moved clear of the
+    /// banner; a theme with one shows none.
+    /// </summary>
+    void SetThemeImages()
+    {
+        if (noBackground)
+        {
+            FixBannerAd();
+            // Once the page is laid out at the controls' new places.
+            Dispatcher.Dispatch(SetImagesOnButtons);
+        }
+        else
+        {
+            UnsetImagesButtons();
+        }
     }
 
     void LoadBanner()

@@ -93,7 +93,7 @@ namespace VGamepad
                 }
                 else
                 {
-                    DisableBodyTracker();
+                    StopBodyTracker();
                     bodyTracker = false;
                     RemoveSetting("BodyTracker");
                     Preferences.Default.Set("BodyTracker", bodyTracker);

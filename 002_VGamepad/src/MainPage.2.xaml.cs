@@ -159,6 +159,8 @@ namespace VGamepad
             }
             catch
             {
+                // A refused or failed connect is a failed attempt, which ReEnterIP counts.
+                attempt++;
             }
         }
 
@@ -269,8 +271,8 @@ namespace VGamepad
                 getIPInUse = true;
                 RunOnUiThread(async () =>
                 {
-                    // Does nothing when an address is already held or another sheet is open. In
-                    // that case getIPInUse stays true, so later calls do not prompt.
+                    // Does nothing when an address is already held or another sheet is open, and a
+                    // later call asks again.
                     if (string.IsNullOrEmpty(serverIPaddress?.ToString()) && !otherSheetVisible)
                     {
                         var answer = await DisplayActionSheet("IP Address Required. Would you like to enter your computer's IP address now?", "Yes", "No", "Help");
@@ -331,6 +333,10 @@ namespace VGamepad
                         }
                         // This is reached only after the Yes path returns normally. Every early
                         // return above leaves getIPInUse true.
+                        getIPInUse = false;
+                    }
+                    else
+                    {
                         getIPInUse = false;
                     }
 

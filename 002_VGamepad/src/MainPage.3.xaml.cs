@@ -383,6 +383,7 @@ public partial class MainPage : ContentPage
                                 // on every successful pass, including passes that come from a
                                 // reset.
                                 ChangeBackground(controllerTheme.ToString());
+                                SetThemeImages();
                                 ReadApplyLocations();
                                 ReadApplyStick();
                                 AdjustXYBAButton();

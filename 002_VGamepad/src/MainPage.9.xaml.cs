@@ -309,7 +309,7 @@ public partial class MainPage : ContentPage
 
     private async void TurnOnNaviMotion()
     {
-        DisableBodyTracker();
+        StopBodyTracker();
         DisableJoyCon();
         MotionControlSwitch.IsToggled = true;
         TurnOffJoy1Motion();
@@ -527,7 +527,7 @@ public partial class MainPage : ContentPage
 
     private async void TurnOnJoy1Motion()
     {
-        DisableBodyTracker();
+        StopBodyTracker();
         DisableJoyCon();
         Joy1MotionSwitch.IsToggled = true;
         currentJoyMotion = JoystickControl;
@@ -583,7 +583,7 @@ public partial class MainPage : ContentPage
 
     private async void TurnOnJoy2Motion()
     {
-        DisableBodyTracker();
+        StopBodyTracker();
         DisableJoyCon();
         Joy2MotionSwitch.IsToggled = true;
         currentJoyMotion = JoystickControl2;

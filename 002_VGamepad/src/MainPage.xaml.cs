@@ -114,7 +114,7 @@ public partial class MainPage : ContentPage
             }
             if (DateTime.Now.Subtract(lastInteracted).TotalSeconds > App.IdleTime)
             {
-                DisableBodyTracker();
+                StopBodyTracker();
             }
             Task.Run(() =>
             {
@@ -463,6 +463,10 @@ public partial class MainPage : ContentPage
                 {
                     HandleFinishedAd();
                 };
+                CrossMauiMTAdmob.Current.OnUserEarnedReward += (sender, args) =>
+                {
+                    HandleRewarded();
+                };
 
                 FixLayout(false);
                 if (DeviceInfo.Current.Platform == DevicePlatform.iOS)
@@ -669,6 +673,8 @@ public partial class MainPage : ContentPage
     bool CollectGarbage()
     {
         KeepConnect();
+        CheckConnection();
+        ReEnterIP();
         return true;
     }
 
@@ -750,7 +756,7 @@ public partial class MainPage : ContentPage
                 return;
             }
         }
-        else if (!string.IsNullOrEmpty(serverPass.ToString()) && message.Equals(serverPass.ToString()))
+        else if (!string.IsNullOrEmpty(serverPass?.ToString()) && message.Equals(serverPass.ToString()))
         {
             correctPassReceived = true;
             wrongPass = false;

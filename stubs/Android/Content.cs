@@ -85,6 +85,6 @@ namespace Android.Content.Res
 
     public class Configuration
     {
-        public UiMode UiMode { get; set; } = UiMode.NightNo;
+        public UiMode UiMode { get; } = UiMode.NightNo;
     }
 }

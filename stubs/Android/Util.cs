@@ -1,5 +1,5 @@
 // Stand-in for the Android device's API (Mono.Android): Android.Util. The display density is the
-// stand-in phone's (2.625) and may be set.
+// stand-in phone's (2.625).
 namespace Android.Util
 {
     public interface IAttributeSet
@@ -8,6 +8,6 @@ namespace Android.Util
 
     public class DisplayMetrics
     {
-        public float Density { get; set; } = 2.625f;
+        public float Density { get; } = 2.625f;
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Android device: starts the app the way Android does (MainApplication, then MainActivity), prints
-// `ready`, then runs host events, one a line, from standard input or a script file (see shared/HOST.md).
+// `ready`, then runs host events, one a line, from standard input or a script file (see the README).
 using System.Globalization;
 using System.Reflection;
 using Android.Runtime;
@@ -9,6 +9,8 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
+using Microsoft.Maui.Graphics.Platform;
+using IImage = Microsoft.Maui.Graphics.IImage;
 using Phone;
 
 Loop.Start();
@@ -67,6 +69,11 @@ Environment.Exit(0);
 
 void Run(string[] w, string line)
 {
+    // A phone gives a view that is disabled or hidden no touch.
+    if (new[] { "press", "release", "click", "tap", "pan", "touch" }.Contains(w[0]) && Find(w[1]) is { IsEnabled: false } or { IsVisible: false })
+    {
+        return;
+    }
     switch (w[0])
     {
         case "press": ((IButtonController)Find(w[1])).SendPressed(); break;
@@ -87,10 +94,10 @@ void Run(string[] w, string line)
     }
 }
 
-// An element by x:Name on the page or a modal page over it, else by ClassId (the overlay images the app adds in code
-// have only that).
+// An element by x:Name on the page or a modal page over it, else by ClassId among the layouts' children (the overlay
+// images the app adds in code have only that, and stay in their layout when the app takes them out of its logical tree).
 View Find(string name) => page.Navigation.ModalStack.Prepend(page).Select(p => p.FindByName<View>(name)).LastOrDefault(v => v != null)
-    ?? page.GetVisualTreeDescendants().OfType<View>().FirstOrDefault(v => v.ClassId == name)
+    ?? page.GetVisualTreeDescendants().OfType<Layout>().SelectMany(l => l.Children).OfType<View>().FirstOrDefault(v => v.ClassId == name)
     ?? throw new ArgumentException($"no element named {name}");
 
 double Number(string text) => double.Parse(text, CultureInfo.InvariantCulture);
@@ -141,7 +148,7 @@ void Touch(View view, string what, double x, double y)
 void Show(string name, VisualElement view)
 {
     var source = view switch { Image i => i.Source, ImageButton b => b.Source, Page p => p.BackgroundImageSource,
-        VGamepad.CustomControls.JoystickControl j => ImageSource.FromFile(j.StickName + ".png"), _ => null };
+        VGamepad.CustomControls.JoystickControl j => ImageSource.FromFile(Skin(j)), _ => null };
     var value = view switch { Switch s => s.IsToggled ? "on" : "off", Slider s => s.Value.ToString(CultureInfo.InvariantCulture), ItemsView l => Rows(l), _ => "" };
     var bounds = view.Bounds;
     Console.WriteLine(string.Format(CultureInfo.InvariantCulture,
@@ -169,5 +176,35 @@ void WatchLed(string name, string text)
                 Console.WriteLine(text);
             }
         };
+    }
+}
+
+// The skin a stick's knob shows: the app's image that its drawing draws.
+string Skin(VGamepad.CustomControls.JoystickControl stick)
+{
+    var canvas = DispatchProxy.Create<ICanvas, DrawnImage>();
+    stick.Drawable.Draw(canvas, new RectF(0, 0, (float)stick.Width, (float)stick.Height));
+    var drawn = ((DrawnImage)(object)canvas).Image as PlatformImage;
+    var app = stick.GetType().Assembly;
+    return app.GetManifestResourceNames().FirstOrDefault(name =>
+    {
+        using var image = new MemoryStream();
+        app.GetManifestResourceStream(name).CopyTo(image);
+        return drawn != null && image.ToArray().SequenceEqual(drawn.Bytes);
+    });
+}
+
+// A canvas that keeps the last image drawn on it and draws nothing.
+class DrawnImage : DispatchProxy
+{
+    public IImage Image;
+
+    protected override object Invoke(MethodInfo method, object[] args)
+    {
+        if (method.Name == nameof(ICanvas.DrawImage))
+        {
+            Image = (IImage)args[0];
+        }
+        return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
     }
 }

@@ -1,10 +1,9 @@
 // Stand-in for Microsoft.Maui.Controls.Compatibility (Xamarin.Forms-style renderers on Android): a ViewRenderer works as
-// the element's MAUI handler, its native control laid out in screen pixels at the element's place on the page.
+// the element's MAUI handler, measured at the element's requested size; the activity lays its native control out.
 using System.ComponentModel;
 using Android.Content;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls.Platform;
-using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Handlers;
 using Microsoft.Maui.Hosting;
@@ -71,18 +70,5 @@ namespace Microsoft.Maui.Controls.Handlers.Compatibility
 
         public override Size GetDesiredSize(double widthConstraint, double heightConstraint) =>
             new Size(Math.Max(VirtualView.WidthRequest, 0), Math.Max(VirtualView.HeightRequest, 0));
-
-        // Pixels at the element's absolute position on the page, so the native view's Left/Top are screen pixels.
-        public override void PlatformArrange(Rect frame)
-        {
-            double x = frame.X, y = frame.Y;
-            for (var parent = VirtualView.Parent as VisualElement; parent != null; parent = parent.Parent as VisualElement)
-            {
-                x += parent.X;
-                y += parent.Y;
-            }
-            var density = DeviceDisplay.MainDisplayInfo.Density;
-            Control.Layout((int)Math.Round(x * density), (int)Math.Round(y * density), (int)Math.Round((x + frame.Width) * density), (int)Math.Round((y + frame.Height) * density));
-        }
     }
 }

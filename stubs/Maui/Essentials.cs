@@ -31,7 +31,6 @@ namespace Phone
             Set(typeof(Microsoft.Maui.Devices.Sensors.Accelerometer), "SetDefault", Accelerometer);
             Set(typeof(Microsoft.Maui.Devices.Sensors.Gyroscope), "SetDefault", Gyroscope);
             Set(typeof(Launcher), "SetDefault", new PhoneLauncher());
-            Set(typeof(Browser), "SetDefault", new PhoneLauncher());
             Set(typeof(Connectivity), "SetCurrent", new PhoneConnectivity());
         }
 
@@ -258,7 +257,7 @@ namespace Phone
         }
     }
 
-    class PhoneLauncher : ILauncher, IBrowser
+    class PhoneLauncher : ILauncher
     {
         public Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(true);
 
@@ -275,8 +274,6 @@ namespace Phone
         }
 
         public Task<bool> TryOpenAsync(Uri uri) => OpenAsync(uri);
-
-        public Task<bool> OpenAsync(Uri uri, BrowserLaunchOptions options) => OpenAsync(uri);
     }
 
     class PhoneConnectivity : IConnectivity

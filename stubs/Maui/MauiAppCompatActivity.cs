@@ -1,5 +1,6 @@
 // Stand-in for MAUI's Android MauiAppCompatActivity: creates the app's window with handlers and dialogs, lays its page
-// out on the phone's screen (again whenever the page asks) and turns the activity's lifecycle into the window's.
+// out on the phone's screen (again whenever the page asks), with each Android platform view in screen pixels at its
+// element's place, and turns the activity's lifecycle into the window's.
 using Android.OS;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
@@ -46,6 +47,19 @@ namespace Microsoft.Maui
             var page = (IView)((Window)window).Page;
             page.Measure(display.Width / display.Density, display.Height / display.Density);
             page.Arrange(new Rect(0, 0, display.Width / display.Density, display.Height / display.Density));
+            // As MAUI's Android handlers arrange their platform views, so that a native view's Left/Top and
+            // GetLocationOnScreen match a finger's RawX/RawY.
+            foreach (var view in ((Element)page).GetVisualTreeDescendants().OfType<VisualElement>().Where(v => v.Handler?.PlatformView is Android.Views.View))
+            {
+                double x = view.Frame.X, y = view.Frame.Y;
+                for (var parent = view.Parent as VisualElement; parent != null; parent = parent.Parent as VisualElement)
+                {
+                    x += parent.Frame.X;
+                    y += parent.Frame.Y;
+                }
+                ((Android.Views.View)view.Handler.PlatformView).Layout((int)Math.Round(x * display.Density), (int)Math.Round(y * display.Density),
+                    (int)Math.Round((x + view.Frame.Width) * display.Density), (int)Math.Round((y + view.Frame.Height) * display.Density));
+            }
         }
 
         protected override void OnPause()

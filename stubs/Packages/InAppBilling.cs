@@ -1,8 +1,7 @@
 // Stand-in for Plugin.InAppBilling (billing service): a store account that has not paid.
 // It connects, lists the products asked for, owns no purchases and has no history; a purchase
-// attempt fails with PaymentNotAllowed, as a store answers for an account that cannot pay.
-// Only a test's own in-process call to InAppBillingStandIn.GivePurchase adds an owned purchase.
-// Each call prints "billing: <what>".
+// attempt fails with PaymentNotAllowed, as a store answers for an account that cannot pay, and
+// there is nothing to finalize. Each call prints "billing: <what>".
 namespace Plugin.InAppBilling
 {
     public enum ItemType
@@ -12,7 +11,6 @@ namespace Plugin.InAppBilling
 
     public enum PurchaseState
     {
-        Purchased
     }
 
     public enum PurchaseError
@@ -61,25 +59,6 @@ namespace Plugin.InAppBilling
 
     public class InAppBillingStandIn
     {
-        static readonly List<InAppBillingPurchase> owned = new();
-
-        /// <summary>For tests only: the account now owns this purchase.</summary>
-        public static void GivePurchase(InAppBillingPurchase purchase)
-        {
-            lock (owned)
-            {
-                owned.Add(purchase);
-            }
-        }
-
-        internal static InAppBillingPurchase FindByToken(string token)
-        {
-            lock (owned)
-            {
-                return owned.FirstOrDefault(p => p.PurchaseToken == token);
-            }
-        }
-
         public bool IsConnected { get; private set; }
 
         // As the store's service binding, the connection completes later, not within the call.
@@ -113,20 +92,7 @@ namespace Plugin.InAppBilling
         public Task<IEnumerable<(string Id, bool Success)>> FinalizePurchaseAsync(params string[] transactionIdentifiers)
         {
             Console.WriteLine($"billing: finalize {string.Join(",", transactionIdentifiers)}");
-            var results = new List<(string, bool)>();
-            lock (owned)
-            {
-                foreach (var id in transactionIdentifiers)
-                {
-                    var purchase = owned.FirstOrDefault(p => p.TransactionIdentifier == id);
-                    if (purchase != null)
-                    {
-                        purchase.IsAcknowledged = true;
-                    }
-                    results.Add((id, purchase != null));
-                }
-            }
-            return Task.FromResult<IEnumerable<(string Id, bool Success)>>(results);
+            return Task.FromResult(transactionIdentifiers.Select(id => (id, false)));
         }
 
         public Task<IEnumerable<InAppBillingPurchase>> GetPurchasesAsync(ItemType itemType)
@@ -141,11 +107,8 @@ namespace Plugin.InAppBilling
 
         static IEnumerable<InAppBillingPurchase> Owned(string what)
         {
-            lock (owned)
-            {
-                Console.WriteLine($"billing: {what} {owned.Count}");
-                return owned.ToList();
-            }
+            Console.WriteLine($"billing: {what} 0");
+            return Enumerable.Empty<InAppBillingPurchase>();
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for Plugin.MauiMTAdmob (ad service): loading an ad marks it loaded, showing it
 // consumes it, and the user closes it right after (the closed event is posted to the app's
-// dispatcher, so it comes after the code that showed the ad). Prints "ad: <what>".
+// dispatcher, so it comes after the code that showed the ad); a rewarded ad is watched to the end,
+// so its reward is earned before it is closed. Prints "ad: <what>".
 using Microsoft.Maui.Controls;
 
 namespace Plugin.MauiMTAdmob
@@ -17,6 +18,7 @@ namespace Plugin.MauiMTAdmob
 
         public event EventHandler OnInterstitialClosed;
         public event EventHandler OnRewardedClosed;
+        public event EventHandler OnUserEarnedReward;
 
         public bool IsInterstitialLoaded() => interstitialLoaded;
 
@@ -45,6 +47,11 @@ namespace Plugin.MauiMTAdmob
         {
             Console.WriteLine("ad: show rewarded");
             rewardedLoaded = false;
+            Application.Current.Dispatcher.Dispatch(() =>
+            {
+                Console.WriteLine("ad: reward earned");
+                OnUserEarnedReward?.Invoke(this, EventArgs.Empty);
+            });
             Close("rewarded", OnRewardedClosed);
         }
 

@@ -39,7 +39,7 @@ namespace SkiaSharp.Views.Maui.Controls
         {
             var density = DeviceDisplay.MainDisplayInfo.Density > 0 ? DeviceDisplay.MainDisplayInfo.Density : 1;
             var info = new SKImageInfo((int)(Width * density), (int)(Height * density));
-            if (info.Width <= 0 || info.Height <= 0)
+            if (!IsVisible || info.Width <= 0 || info.Height <= 0)
             {
                 return;
             }

@@ -1,10 +1,10 @@
 // Stand-in for the PC-side VGamepad server, which is not part of this project: it advertises
 // itself by mDNS, sends its password to each phone that connects, prints what the phones send
 // and sends each line typed on standard input (e.g. "Shock:large:100:<dev>") to every phone.
-// Settings (option or environment variable):
-//   --port N         VGAMEPAD_SERVER_PORT           TCP port (default Global.GetCurrentPort())
-//   --password P     VGAMEPAD_SERVER_PASS           the password (required)
-//   --no-advertise   VGAMEPAD_SERVER_ADVERTISE=0    don't advertise by mDNS (default: advertise)
+// Options:
+//   --port N         TCP port (default Global.GetCurrentPort())
+//   --password P     the password (required)
+//   --no-advertise   don't advertise by mDNS (default: advertise)
 // mDNS runs on loopback interfaces only: start it only inside a network namespace.
 // Prints "listening <port>", "advertising VGamepadServer._vgamepad._tcp port <port>",
 // "connected <endpoint>", "disconnected <endpoint>", "<dev>@<payload>~" for each frame,
@@ -17,10 +17,9 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Makaretu.Dns;
 
-var portSetting = Environment.GetEnvironmentVariable("VGAMEPAD_SERVER_PORT");
-int port = portSetting != null ? int.Parse(portSetting) : VGamepad.Global.GetCurrentPort();
-var pass = Environment.GetEnvironmentVariable("VGAMEPAD_SERVER_PASS");
-var advertise = Environment.GetEnvironmentVariable("VGAMEPAD_SERVER_ADVERTISE") != "0";
+int port = VGamepad.Global.GetCurrentPort();
+string pass = null;
+var advertise = true;
 for (int i = 0; i < args.Length; i++)
 {
     if (args[i] == "--port")

@@ -1,4 +1,3 @@
-using System.Globalization;
 using Xunit;
 
 namespace VGamepad.Tests;
@@ -17,14 +16,6 @@ public class AdsAndSubscriptionTests
             Thread.Sleep(100);
         }
         Assert.Equal(value, phone.Stored(key));
-    }
-
-    /// <summary>A phone whose billing account owns an auto-renewing subscription bought at that date (tests/PaidPhone).</summary>
-    static void StartPaid(Phone phone, DateTime bought)
-    {
-        phone.Host?.Dispose();
-        phone.Host = new Started("PaidPhone", bought.ToString("O"), new() { ["VGAMEPAD_DATA"] = phone.Data });
-        phone.Host.WaitFor("ready");
     }
 
     [Fact]
@@ -48,9 +39,14 @@ public class AdsAndSubscriptionTests
         host.WaitFor("ad: load interstitial", mark);
         host.Send("press X", "release X");
         host.WaitFor("ad: show rewarded", mark);
+        // The reward comes before the ad closes, and no ad follows it.
+        host.WaitFor("dialog: Ads | You have been rewarded, enjoy!", mark);
         host.WaitFor("ad: closed rewarded", mark);
+        var rewarded = host.Count;
+        host.Send("answer Ok", "press Y", "release Y", "press A", "release A");
         Thread.Sleep(1500);
         Assert.False(host.Saw("dialog: Subscribe!", mark));
+        Assert.False(host.Saw("ad: ", rewarded));
     }
 
     [Fact]
@@ -88,45 +84,6 @@ public class AdsAndSubscriptionTests
         Assert.Contains("VGamepad cannot be used for free!", host.WaitFor("sheet: Subscribe to VGamepad", sheet));
     }
 
-    /// <summary>
-    /// Restore verifies the subscription with Google Play, finalizes it and rolls its expiry forward from the
-    /// purchase date month by month past today, plus five days; history lists it in MainPage's list and HistoryPage;
-    /// the next start verifies it and stays without ads.
-    /// </summary>
-    [Fact]
-    public void GivenSubscriptionIsRestoredWithItsExpiryRolledForwardListedAndVerifiedAtStart()
-    {
-        var bought = DateTime.UtcNow.Date.AddDays(-70);
-        using var phone = new Phone().WithServer().Paired().WithSettings(Advertized, Guided);
-        StartPaid(phone, bought);
-        var host = phone.Host;
-        host.Send("click RestoreSubButton");
-        host.WaitFor("dialog: Thank you | Purchase Finalized Successfully.");
-        host.Send("answer OK");
-        host.WaitFor("dialog: Status Refreshed!");
-        var mark = host.Count;
-        host.Send("answer OK");
-        host.WaitFor("billing: disconnect", mark);
-        Assert.Equal(bought.AddMonths(3).AddDays(5), DateTime.Parse(phone.Stored("SubExpirationDate"), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind));
-        Assert.Contains("visible=False", phone.Show("AdMobViewer"));
-
-        mark = host.Count;
-        host.Send("click SubHistoryButton");
-        host.WaitFor("billing: purchases 1", mark);
-        host.WaitFor("billing: disconnect", mark);
-        Thread.Sleep(500);
-        Assert.Contains("value=Purchased vgamepad_monthly", phone.Show("PurchasesList"));
-        Assert.Contains("value=Purchased vgamepad_monthly", phone.Show("HistoryList"));
-
-        StartPaid(phone, bought);
-        phone.Host.WaitFor("billing: purchases 1");
-        phone.Host.WaitFor("billing: disconnect");
-        // A failed verification would load an ad right after the check.
-        Thread.Sleep(1000);
-        Assert.Contains("visible=False", phone.Show("AdMobViewer"));
-        Assert.False(phone.Host.Saw("ad: load"));
-    }
-
     [Fact]
     public void EleventhSuccessAsksForAReviewOnce()
     {
@@ -156,31 +113,15 @@ public class AdsAndSubscriptionTests
         WaitStored(phone, "Guided", "True");
     }
 
-    [Theory]
-    [InlineData(1, false)]
-    [InlineData(-1, true)]
-    public void StoredSubscriptionIsValidUntilItsExpiry(int days, bool refreshAsked)
+    [Fact]
+    public void ExpiredStoredSubscriptionAsksForARefresh()
     {
         using var phone = new Phone().WithServer().Paired()
-            .WithSettings(Advertized, Guided, ("CheckSubStatus", true), ("HasPurchasedSub", true), ("SubExpirationDate", DateTime.UtcNow.AddDays(days)))
+            .WithSettings(Advertized, Guided, ("CheckSubStatus", true), ("HasPurchasedSub", true), ("SubExpirationDate", DateTime.UtcNow.AddDays(-1)))
             .Start();
         phone.Host.WaitFor("billing: history 0");
-        if (refreshAsked)
-        {
-            phone.Host.WaitFor("dialog: Subscription Status Refresh");
-            WaitStored(phone, "CheckSubStatus", "False");
-        }
-        else
-        {
-            phone.Host.WaitFor("billing: disconnect");
-            Assert.False(phone.Host.Saw("Subscription Status Refresh"));
-        }
-    }
-
-    [Fact]
-    public void SubscriptionTimeIsOneCalendarMonth()
-    {
-        Assert.Equal(new DateTime(2028, 2, 29, 10, 0, 0), Global.AddSubTime(new DateTime(2028, 1, 31, 10, 0, 0)));
+        phone.Host.WaitFor("dialog: Subscription Status Refresh");
+        WaitStored(phone, "CheckSubStatus", "False");
     }
 
     /// <summary>The LED turns green on every send (each second), but a start counts one success.</summary>

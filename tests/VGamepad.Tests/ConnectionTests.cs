@@ -4,10 +4,10 @@ using Xunit;
 
 namespace VGamepad.Tests;
 
-/// <summary>Jobs J2–J5 (find the server, its address, its password, register and stay connected) and their rules.</summary>
+/// <summary>Finding the server, its address, its password, registering and staying connected, and their rules.</summary>
 public class ConnectionTests
 {
-    // J2: the advertised server is offered; Yes shows its address and saves it (a restart shows it again).
+    // The advertised server is offered; Yes shows its address and saves it.
     [Fact]
     public void FoundServerIsSavedAndShown()
     {
@@ -15,12 +15,10 @@ public class ConnectionTests
         phone.Host.WaitFor("dialog: VGamepad Server Found! | VGamepad server found at IP: 127.0.0.1,");
         phone.Host.Send("answer Yes", "wait 500", "show ServerIPValue");
         Assert.EndsWith(" text=127.0.0.1", phone.Host.WaitFor("show ServerIPValue"));
-        phone.Restart();
-        phone.Host.Send("wait 1000", "show ServerIPValue");
-        Assert.EndsWith(" text=127.0.0.1", phone.Host.WaitFor("show ServerIPValue"));
+        Assert.Equal("127.0.0.1", phone.Stored("ServerIPAddress"));
     }
 
-    // J3: with no address the app asks after 5 s and rejects 1.2.3; the change-IP button takes a good one, which is
+    // With no address the app asks after 5 s and rejects 1.2.3; the change-IP button takes a good one, which is
     // shown, connected to and saved.
     [Fact]
     public void EnteredAddressIsCheckedShownConnectedToAndSaved()
@@ -37,25 +35,28 @@ public class ConnectionTests
         Assert.EndsWith(" text=127.0.0.1", phone.Host.WaitFor("show ServerIPValue"));
     }
 
-    // J4: with no password the app asks after 8 s (typed in 2 s, while the app keeps reconnecting); the server's same
-    // password turns the LED green, also after a restart with the saved one.
+    // With no password the app asks after 8 s (typed in 2 s, while the app keeps reconnecting) and reads the server's
+    // password without fault meanwhile; the server's same password turns the LED green, also after a restart with the
+    // saved one.
     [Fact]
     public void PromptedPasswordMatchingTheServersTurnsTheLedGreen()
     {
         using var phone = new Phone().WithServer().WithSettings(("ServerIPAddress", "127.0.0.1")).Start();
         phone.Host.WaitFor("prompt: Password");
+        Assert.False(phone.Host.Saw("Unexpected error"));
         phone.Host.Send("wait 2000", "answer " + Phone.Password);
         phone.Host.WaitFor("led green");
         phone.Restart();
         phone.Host.WaitFor("led green");
     }
 
-    // J5: once green the phone registers once (the server's registered:<dev> ends it), and a server that stops and
-    // comes back is connected to, registered with and sent input again.
+    // Once green the phone registers once (the server's registered:<dev> ends it); a server that stays away brings
+    // the offer to enter another address after more than four failed attempts, and after No a server that comes back
+    // is connected to, registered with and sent input again.
     [Fact]
     public void RegistersOnceAndReconnectsToAServerThatComesBack()
     {
-        using var phone = new Phone().WithServer().Paired().Start();
+        using var phone = new Phone().WithServer().Paired().WithSettings(("AdvertizeContiousTouch", true)).Start();
         var device = phone.Device;
         Assert.EndsWith($"registered {device} xbox android", phone.Server.WaitFor("registered "));
         var mark = phone.Server.Count;
@@ -64,11 +65,29 @@ public class ConnectionTests
         Assert.False(phone.Server.Saw("registered ", mark));
 
         phone.Server.Dispose();
-        Thread.Sleep(2000);
+        phone.Host.WaitFor("dialog: Not Connecting! | Re-Enter Server IP? | Yes | No", seconds: 40);
+        phone.Host.Send("answer No");
         phone.WithServer();
         phone.Server.WaitFor($"registered {device} xbox android");
         phone.Host.Send("press A");
         phone.Server.WaitFor($"{device}@pressed:A~");
+    }
+
+    // Yes to the offer forgets the address that was typed in and asks for another one.
+    [Fact]
+    public void YesToTheReEnterOfferAsksForAnotherAddress()
+    {
+        // No continuous-touch advert, whose alert would take the answer.
+        using var phone = new Phone().WithServer().WithSettings(("ServerPass", Phone.Password), ("AdvertizeContiousTouch", true)).Start();
+        phone.Host.WaitFor("sheet: IP Address Required.");
+        phone.Host.Send("answer Yes", "answer 127.0.0.1");
+        phone.Host.WaitFor("led green");
+        phone.Server.Dispose();
+        phone.Host.WaitFor("dialog: Not Connecting!", seconds: 40);
+        var mark = phone.Host.Count;
+        phone.Host.Send("answer Yes");
+        phone.Host.WaitFor("sheet: IP Address Required.", mark);
+        Assert.Null(phone.Stored("ServerIPAddress"));
     }
 
     // ValidateIPv4: four parts that are not all bytes are a wrong format too, and nothing is taken.

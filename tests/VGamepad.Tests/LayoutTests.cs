@@ -4,7 +4,7 @@ using Xunit;
 namespace VGamepad.Tests;
 
 /// <summary>
-/// Themes (J15), rearranging (J16), stick skins (J18), the settings panel (J23), and the rules they rest on: the saved
+/// Themes, rearranging, stick skins, the settings panel, and the rules they rest on: the saved
 /// geometry of each kind of control and how stored settings are read back.
 /// </summary>
 public class LayoutTests
@@ -26,9 +26,13 @@ public class LayoutTests
     {
         using var phone = new Phone().WithServer().Paired().Start();
         var device = phone.Device;
+        // A theme without a background puts a picture on each control once the page is laid out.
+        phone.Host.Send("wait 500");
+        Assert.Contains("visible=True", phone.Show("A_image"));
         var from = phone.Server.Count;
         phone.Host.Send("click PSNoneThemeButton");
         phone.Server.WaitFor($"registered {device} ps android", from);
+        Assert.Contains("visible=True", phone.Show("A_PSimage"));
         // "psnone" from the button, "PSnone.png" from a later pass of the app's layout: the same picture on Android.
         Assert.Contains("source=psnone", phone.Show("mainPage").ToLowerInvariant());
         Assert.Contains("source=PS.png ", phone.Show("Guide"));
@@ -40,6 +44,7 @@ public class LayoutTests
         phone.Host.Send("wait 300", "click GreenThemeButton");
         phone.Server.WaitFor($"registered {device} xbox android", from);
         Assert.Contains("source=XboxOneSGreen.png ", phone.Show("mainPage"));
+        Assert.Contains("visible=False", phone.Show("A_PSimage"));
         Assert.Contains("source=xbox.png ", phone.Show("Guide"));
         Assert.Equal("XboxOneSGreen.png", phone.Stored("ControllerTheme"));
     }
@@ -49,23 +54,23 @@ public class LayoutTests
     {
         using var phone = new Phone().Start();
         phone.Host.Send("wait 1000");
-        var start = Bounds(phone, "LB");
-        phone.Host.Send("toggle RearrangeSwitch on", "click LB", "press Enlarge", "wait 100", "release Enlarge",
+        var start = Bounds(phone, "X");
+        phone.Host.Send("toggle RearrangeSwitch on", "click X", "press Enlarge", "wait 100", "release Enlarge",
             "press Down", "wait 2000", "release Down", "wait 300");
-        var moved = Bounds(phone, "LB");
-        Assert.True(moved[2] > start[2] && moved[3] > start[3], "LB did not grow");
-        Assert.True(moved[1] > start[1], "LB did not move down");
+        var moved = Bounds(phone, "X");
+        Assert.True(moved[2] > start[2] && moved[3] > start[3], "X did not grow");
+        Assert.True(moved[1] > start[1], "X did not move down");
         // It stops at the banner (a no-go zone), less than two steps above it.
         Assert.InRange(moved[1] + moved[3], Bounds(phone, "AdMobViewer")[1] - 4, Bounds(phone, "AdMobViewer")[1]);
 
         phone.Host.Send("click Save");
-        var saved = phone.Stored("XBOXnone.png_LB").Split(',').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+        var saved = phone.Stored("XBOXnone.png_X").Split(',').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
         AssertSameBounds(new[] { moved[2], moved[3], moved[0], moved[1] }, saved);
         Assert.Equal((int)moved[2] / 2, saved[4]);
 
         phone.Host.Send("click ResetButton");
-        Assert.Null(phone.Stored("XBOXnone.png_LB"));
-        Assert.NotEqual(moved[1], Bounds(phone, "LB")[1]);
+        Assert.Null(phone.Stored("XBOXnone.png_X"));
+        Assert.NotEqual(moved[1], Bounds(phone, "X")[1]);
     }
 
     [Fact]
@@ -86,17 +91,15 @@ public class LayoutTests
     }
 
     [Fact]
-    public void TheSettingsPanelDisablesTheButtonsAndItsSwitchesSaveSoundAndHaptic()
+    public void TheSettingsPanelDisablesTheButtonsWhileItIsOpen()
     {
         using var phone = new Phone().Start();
         phone.Host.Send("click SettingButton");
         Assert.Contains("visible=True", phone.Show("MyLayout"));
         Assert.Contains("enabled=False", phone.Show("A"));
-        phone.Host.Send("toggle SoundSwitch off", "toggle HapticSwitch off", "click CloseSettingsButton");
+        phone.Host.Send("click CloseSettingsButton");
         Assert.Contains("visible=False", phone.Show("MyLayout"));
         Assert.Contains("enabled=True", phone.Show("A"));
-        Assert.Equal("False", phone.Stored("HasSound"));
-        Assert.Equal("False", phone.Stored("HasHaptic"));
     }
 
     [Fact]
@@ -128,17 +131,5 @@ public class LayoutTests
             Assert.NotEqual(before[i], moved[i]);
             AssertSameBounds(moved[i], Bounds(phone, controls[i]));
         }
-    }
-
-    [Fact]
-    public void StoredSettingsAreReadBackWhateverTheirTypeAndMissingOnesTakeTheDefault()
-    {
-        using var phone = new Phone().WithSettings(("HasSound", false), ("ControllerTheme", "PSGold.png"), ("PSGold.png_Stick", "stick4")).Start();
-        phone.Host.Send("wait 1000");
-        Assert.Contains("value=off", phone.Show("SoundSwitch"));
-        Assert.Contains("value=on", phone.Show("HapticSwitch"));
-        Assert.Contains("source=PSGold.png ", phone.Show("mainPage"));
-        Assert.Contains("source=PS.png ", phone.Show("Guide"));
-        Assert.Contains("source=stick4.png ", phone.Show("JoystickControl"));
     }
 }

@@ -62,13 +62,17 @@ public class LifecycleTests
     }
 
     [Fact]
-    public void BodyTrackerSwitchDoesNothingElseOnAndroid()
+    public void AMotionModeStopsTheBodyTracker()
     {
         // IBodyTracker is resolved on iOS only: EnableBodyTracker returns before it turns motion off or opens the guide.
         using var phone = new Phone().Paired().Start();
-        phone.Host.Send("toggle MotionControlSwitch on", "toggle BodyTrackerSwitch on", "wait 2500", "show BodyTrackerSwitch", "show MotionControlSwitch");
+        phone.Host.Send("wait 1500", "toggle BodyTrackerSwitch on", "show BodyTrackerSwitch");
         Assert.Contains("value=on", phone.Host.WaitFor("show BodyTrackerSwitch "));
-        Assert.Contains("value=on", phone.Host.WaitFor("show MotionControlSwitch "));
+        var mark = phone.Host.Count;
+        phone.Host.Send("toggle MotionControlSwitch on", "show BodyTrackerSwitch", "show MotionControlSwitch");
+        Assert.Contains("value=off", phone.Host.WaitFor("show BodyTrackerSwitch ", mark));
+        Assert.Contains("value=on", phone.Host.WaitFor("show MotionControlSwitch ", mark));
+        Assert.Equal("False", phone.Stored("BodyTracker"));
         Assert.False(phone.Host.Saw("BodyTracker-Instruction"));
         Assert.False(phone.Host.Saw("dialog: Error"));
     }

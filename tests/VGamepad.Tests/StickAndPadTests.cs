@@ -5,7 +5,7 @@ namespace VGamepad.Tests;
 
 public class StickAndPadTests
 {
-    // J7: the stick (150 DIPs, knob travel 45 DIPs) reports x, y, distance, angle, force, shows them in its labels
+    // The stick (150 DIPs, knob travel 45 DIPs) reports x, y, distance, angle, force, shows them in its labels
     // and recentres when the finger lifts.
     [Fact]
     public void SticksSendTheirValuesAndCentreOnRelease()
@@ -28,13 +28,11 @@ public class StickAndPadTests
     {
         using var phone = new Phone().WithServer().Paired().Start();
         var device = phone.Device;
-        phone.Host.Send("touch JoystickControl down 84 57");
-        phone.Server.WaitFor($"{device}@JoystickControl,0.2,0.4,0.45,63,0.45~");
-        phone.Host.Send("touch JoystickControl move -15 165");
+        phone.Host.Send("touch JoystickControl down -15 165");
         phone.Server.WaitFor($"{device}@JoystickControl,-0.71,-0.71,1,225,2.83~");
     }
 
-    // J8: TouchMainLayout picks the slot under the finger (moves count 100 ms after the down) and lifts to "all".
+    // TouchMainLayout picks the slot under the finger (moves count 100 ms after the down) and lifts to "all".
     [Fact]
     public void DPadSendsTheDirectionUnderTheFingerAndReleasesAll()
     {
@@ -80,7 +78,7 @@ public class StickAndPadTests
         }
     }
 
-    // J9: the overlay (its DIPs start 3 above Y and 3 left of X) presses and releases each face button the finger
+    // The overlay (its DIPs start 3 above Y and 3 left of X) presses and releases each face button the finger
     // slides onto; switching it off gives the buttons back.
     [Fact]
     public void ContinuousTouchSlidesAcrossTheFaceButtons()

@@ -4,9 +4,9 @@ namespace VGamepad.Tests;
 
 public class TriggerTests
 {
-    // J17: the triggers send their presses and, while rearranging, a release selects the trigger's pressure
-    // control (RT: PressureControl, LT: PressureControl2); a slider change redraws its gauge, whose drawing selects
-    // border1 while rearranging.
+    // The triggers send their presses and, while rearranging, a release selects the trigger's pressure
+    // control (RT: PressureControl, LT: PressureControl2). On Android the app hides the gauges, so a slider change
+    // draws nothing; a drawn gauge would select border1 while rearranging.
     [Fact]
     public void TriggersSendAndSelectTheirPressureControls()
     {
@@ -22,6 +22,6 @@ public class TriggerTests
         }
         Assert.Contains("opacity=0.5 bg=#FFADD8E6", phone.Host.WaitFor("show PressureControl ", mark));
         Assert.Contains("opacity=0.5 bg=#FFADD8E6", phone.Host.WaitFor("show PressureControl2 ", mark));
-        Assert.Contains("opacity=0.5 bg=#FFADD8E6", phone.Host.WaitFor("show border1 ", mark));
+        Assert.Contains("visible=False enabled=True opacity=1 bg=none", phone.Host.WaitFor("show border1 ", mark));
     }
 }

@@ -1,11 +1,13 @@
 using System.Globalization;
+using Microsoft.Maui.Graphics.Platform;
+using IImage = Microsoft.Maui.Graphics.IImage;
 
 namespace VGamepad.CustomControls;
 
 /// <summary>
 /// On-screen analog stick: a base circle with a knob that a finger drags within it, or that
 /// StickPosition moves from code. Each move sets the read-outs, then invokes JoystickData; lifting
-/// the finger recentres the knob and reports zeros.
+/// the finger recentres the knob and reports zeros. The knob shows the skin StickName names.
 /// Read-outs (invariant culture): Xposition and Yposition from -1 to 1 (right and up positive),
 /// Distance from 0 to 1, Angle in whole degrees counter-clockwise from the right (0 when centred),
 /// Force the asked deflection before the knob is held to the rim (above 1 past the rim).
@@ -16,7 +18,7 @@ public class JoystickControl : GraphicsView, IDrawable
 {
     const float travelShare = 0.6f;
 
-    public static readonly BindableProperty StickNameProperty = BindableProperty.Create(nameof(StickName), typeof(string), typeof(JoystickControl), "stick2");
+    public static readonly BindableProperty StickNameProperty = BindableProperty.Create(nameof(StickName), typeof(string), typeof(JoystickControl), "stick2", propertyChanged: OnStickNameChanged);
     public static readonly BindableProperty StickPositionProperty = BindableProperty.Create(nameof(StickPosition), typeof(string), typeof(JoystickControl), "center", propertyChanged: OnStickPositionChanged);
     public static readonly BindableProperty XpositionProperty = BindableProperty.Create(nameof(Xposition), typeof(string), typeof(JoystickControl), "0");
     public static readonly BindableProperty YpositionProperty = BindableProperty.Create(nameof(Yposition), typeof(string), typeof(JoystickControl), "0");
@@ -27,6 +29,7 @@ public class JoystickControl : GraphicsView, IDrawable
 
     double knobX;
     double knobY;
+    IImage knob = Skin((string)StickNameProperty.DefaultValue);
 
     public JoystickControl()
     {
@@ -95,6 +98,22 @@ public class JoystickControl : GraphicsView, IDrawable
         set => SetValue(JoystickDataProperty, value);
     }
 
+    /// <summary>
+    /// The app's image "&lt;name&gt;.png" (embedded in the app, as a drawing takes it); null when there is none.
+    /// </summary>
+    static IImage Skin(string name)
+    {
+        using var stream = typeof(JoystickControl).Assembly.GetManifestResourceStream(name + ".png");
+        return stream == null ? null : PlatformImage.FromStream(stream);
+    }
+
+    static void OnStickNameChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        var stick = (JoystickControl)bindable;
+        stick.knob = Skin((string)newValue);
+        stick.Invalidate();
+    }
+
     static void OnStickPositionChanged(BindableObject bindable, object oldValue, object newValue)
     {
         var stick = (JoystickControl)bindable;
@@ -150,7 +169,12 @@ public class JoystickControl : GraphicsView, IDrawable
         float travel = radius * travelShare;
         canvas.FillColor = Colors.Black.WithAlpha(0.3f);
         canvas.FillCircle(dirtyRect.Center, radius);
+        float x = dirtyRect.Center.X + (float)knobX * travel, y = dirtyRect.Center.Y - (float)knobY * travel, knobRadius = radius - travel;
         canvas.FillColor = Colors.White.WithAlpha(0.8f);
-        canvas.FillCircle(dirtyRect.Center.X + (float)knobX * travel, dirtyRect.Center.Y - (float)knobY * travel, radius - travel);
+        canvas.FillCircle(x, y, knobRadius);
+        if (knob != null)
+        {
+            canvas.DrawImage(knob, x - knobRadius, y - knobRadius, 2 * knobRadius, 2 * knobRadius);
+        }
     }
 }

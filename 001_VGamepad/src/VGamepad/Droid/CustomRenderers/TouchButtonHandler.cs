@@ -56,21 +56,5 @@ namespace VGamepad.Droid.CustomRenderers
         {
             return new Size(Math.Max(VirtualView.WidthRequest, 0), Math.Max(VirtualView.HeightRequest, 0));
         }
-
-        /// <summary>
-        /// The native view is laid out in screen pixels: the element's place in the page times
-        /// the density, so its Left/Top and GetLocationOnScreen match the finger's RawX/RawY.
-        /// </summary>
-        public override void PlatformArrange(Rect frame)
-        {
-            double x = frame.X, y = frame.Y;
-            for (var parent = VirtualView.Parent as VisualElement; parent != null; parent = parent.Parent as VisualElement)
-            {
-                x += parent.Frame.X;
-                y += parent.Frame.Y;
-            }
-            var density = PlatformView.Context.Resources.DisplayMetrics.Density;
-            PlatformView.Layout((int)(x * density), (int)(y * density), (int)((x + frame.Width) * density), (int)((y + frame.Height) * density));
-        }
     }
 }
