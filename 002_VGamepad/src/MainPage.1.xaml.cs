@@ -184,15 +184,13 @@ public partial class MainPage : ContentPage
     }
 
     /// <summary>
-    /// A theme without a background shows a picture on each control, with the controls moved clear of the
-    /// banner; a theme with one shows none.
+    /// A theme without a background shows a picture on each control; a theme with one shows none.
     /// </summary>
     void SetThemeImages()
     {
         if (noBackground)
         {
-            FixBannerAd();
-            // Once the page is laid out at the controls' new places.
+            // Once the page is laid out at the controls' places.
             Dispatcher.Dispatch(SetImagesOnButtons);
         }
         else

@@ -383,6 +383,9 @@ public partial class MainPage : ContentPage
                                 // on every successful pass, including passes that come from a
                                 // reset.
                                 ChangeBackground(controllerTheme.ToString());
+                                // The layout just set up is moved clear of the banner once,
+                                // here and not when a theme is chosen.
+                                FixBannerAd();
                                 SetThemeImages();
                                 ReadApplyLocations();
                                 ReadApplyStick();
