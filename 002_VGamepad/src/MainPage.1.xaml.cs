@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Zeroconf;
@@ -28,6 +29,7 @@ public partial class MainPage : ContentPage
 
     #region Connection
     Socket clientSocket;
+    readonly object connectLock = new object();
     object serverIPaddress = "";
     object serverPass = "";
     int currentPort;
@@ -108,6 +110,7 @@ public partial class MainPage : ContentPage
     dynamic selectedCanvas;
     object moveButton;
     int moveSpeed = 50;
+    int loopTimerRuns;
     double changeUnit = 2;
     Color color = Colors.LightBlue;
     Color highlightedColor = Colors.Transparent;
@@ -125,6 +128,7 @@ public partial class MainPage : ContentPage
     bool tablet, largeTablet;
     bool ps = false;
     bool firstLoad = true;
+    bool timersStarted;
     List<View> visibleItems = new List<View>();
     Label labelStep, labelStep2, labelBar, labelBar2;
     SKPaintSurfaceEventArgs args;
@@ -241,7 +245,7 @@ public partial class MainPage : ContentPage
         {
             if (clientSocket != null && clientSocket.Connected)
             {
-                StartCommunicating(controlName + "," + (controlName == "PressureControl" ? PressureControl.Pressure : PressureControl2.Pressure));
+                StartCommunicating(controlName + "," + (controlName == "PressureControl" ? PressureControl.Pressure : PressureControl2.Pressure).ToString(CultureInfo.InvariantCulture));
             }
             if (reArrange)
             {

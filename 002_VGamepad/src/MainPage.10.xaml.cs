@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using Microsoft.Maui.Graphics.Platform;
 using Microsoft.Maui.Layouts;
@@ -265,7 +266,7 @@ namespace VGamepad
         {
             try
             {
-                StartCommunicating("JoyCon," + (e.Reading.Acceleration.X).ToString() + "," + (e.Reading.Acceleration.Y).ToString() + "," + (e.Reading.Acceleration.Z).ToString() + ",IOS");
+                StartCommunicating("JoyCon," + (e.Reading.Acceleration.X).ToString(CultureInfo.InvariantCulture) + "," + (e.Reading.Acceleration.Y).ToString(CultureInfo.InvariantCulture) + "," + (e.Reading.Acceleration.Z).ToString(CultureInfo.InvariantCulture) + ",IOS");
             }
             catch
             {
@@ -278,7 +279,7 @@ namespace VGamepad
             {
                 // Scales angular velocity by (joyConSensi + 1) * 20. With the slider at 0 the
                 // factor is 20, and at 1 it is 40. All axes are negated before sending.
-                StartCommunicating("JoyConGyro," + (-g.Reading.AngularVelocity.X * ((joyConSensi + 1f) * 20f)).ToString() + "," + (-g.Reading.AngularVelocity.Y * ((joyConSensi + 1f) * 20f)).ToString() + "," + (-g.Reading.AngularVelocity.Z * ((joyConSensi + 1f) * 20f)).ToString() + ",IOS");
+                StartCommunicating("JoyConGyro," + (-g.Reading.AngularVelocity.X * ((joyConSensi + 1f) * 20f)).ToString(CultureInfo.InvariantCulture) + "," + (-g.Reading.AngularVelocity.Y * ((joyConSensi + 1f) * 20f)).ToString(CultureInfo.InvariantCulture) + "," + (-g.Reading.AngularVelocity.Z * ((joyConSensi + 1f) * 20f)).ToString(CultureInfo.InvariantCulture) + ",IOS");
             }
             catch
             {
@@ -291,7 +292,7 @@ namespace VGamepad
             {
                 // Android acceleration axes are negated before sending. The iOS handler sends them
                 // unchanged, and the receiver tells the two apart by the trailing platform tag.
-                StartCommunicating("JoyCon," + (-a.Reading.Acceleration.X).ToString() + "," + (-a.Reading.Acceleration.Y).ToString() + "," + (-a.Reading.Acceleration.Z).ToString() + ",android");
+                StartCommunicating("JoyCon," + (-a.Reading.Acceleration.X).ToString(CultureInfo.InvariantCulture) + "," + (-a.Reading.Acceleration.Y).ToString(CultureInfo.InvariantCulture) + "," + (-a.Reading.Acceleration.Z).ToString(CultureInfo.InvariantCulture) + ",android");
             }
             catch
             {
@@ -302,7 +303,7 @@ namespace VGamepad
         {
             try
             {
-                StartCommunicating("JoyConGyro," + (-g.Reading.AngularVelocity.X * ((joyConSensi + 1f) * 20f)).ToString() + "," + (-g.Reading.AngularVelocity.Y * ((joyConSensi + 1f) * 20f)).ToString() + "," + (-g.Reading.AngularVelocity.Z * ((joyConSensi + 1f) * 20f)).ToString() + ",android");
+                StartCommunicating("JoyConGyro," + (-g.Reading.AngularVelocity.X * ((joyConSensi + 1f) * 20f)).ToString(CultureInfo.InvariantCulture) + "," + (-g.Reading.AngularVelocity.Y * ((joyConSensi + 1f) * 20f)).ToString(CultureInfo.InvariantCulture) + "," + (-g.Reading.AngularVelocity.Z * ((joyConSensi + 1f) * 20f)).ToString(CultureInfo.InvariantCulture) + ",android");
             }
             catch
             {
@@ -313,7 +314,7 @@ namespace VGamepad
         {
             try
             {
-                StartCommunicating("JoyConNoGyro," + (-a.Reading.Acceleration.X).ToString() + "," + (-a.Reading.Acceleration.Y).ToString() + "," + (-a.Reading.Acceleration.Z).ToString());
+                StartCommunicating("JoyConNoGyro," + (-a.Reading.Acceleration.X).ToString(CultureInfo.InvariantCulture) + "," + (-a.Reading.Acceleration.Y).ToString(CultureInfo.InvariantCulture) + "," + (-a.Reading.Acceleration.Z).ToString(CultureInfo.InvariantCulture));
             }
             catch
             {

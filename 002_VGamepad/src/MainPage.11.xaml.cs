@@ -348,6 +348,12 @@ namespace VGamepad
 
                         break;
 
+                    case GestureStatus.Canceled:
+                        // A cancelled drag leaves the jump filter fresh for the next one too.
+                        lastX = null;
+                        lastY = null;
+                        break;
+
                     case GestureStatus.Completed:
                         // The translation is stored again and orgX and orgY are reset to zero, so
                         // the next drag starts from fresh values. lastX and lastY are cleared so

@@ -38,11 +38,9 @@ namespace VGamepad
 
         private async void SendJoyConNeutral()
         {
-            while (true)
-            {
-                StartCommunicating("JoyCon," + 0 + "," + 0 + "," + 0);
-                StartCommunicating("JoyConGyro," + 0 + "," + 0 + "," + 0);
-            }
+            // Sent once, as DisableJoyCon sends its zeroed readings.
+            StartCommunicating("JoyCon," + 0 + "," + 0 + "," + 0);
+            StartCommunicating("JoyConGyro," + 0 + "," + 0 + "," + 0);
         }
 
         async Task<bool> VerifyPreviousPurchase(Plugin.InAppBilling.InAppBillingPurchase recentSub, bool fromOnLoad)
@@ -161,14 +159,14 @@ namespace VGamepad
 
                 // The background arc is transparent, so only the red value arc, whose sweep comes
                 // from the slider, is visible.
-                SKPaint backPaint = new SKPaint
+                using SKPaint backPaint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = Colors.Transparent.ToSKColor(),
                     StrokeWidth = progressUtils.getFactoredWidth(radialGaugeWidth),
                     StrokeCap = SKStrokeCap.Round
                 };
-                SKPaint valuePaint = new SKPaint
+                using SKPaint valuePaint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = Colors.Red.ToSKColor(),
@@ -177,11 +175,11 @@ namespace VGamepad
                 };
 
                 SKRect arcRect = new SKRect(left, top, right, bottom);
-                SKPath backPath = new SKPath();
+                using SKPath backPath = new SKPath();
                 backPath.AddArc(arcRect, startAngle, sweepAngle);
                 canvas.DrawPath(backPath, backPaint);
 
-                SKPath valuePath = new SKPath();
+                using SKPath valuePath = new SKPath();
                 valuePath.AddArc(arcRect, startAngle, (float)sweepAngleSlider2.Value);
                 canvas.DrawPath(valuePath, valuePaint);
             }
@@ -208,14 +206,14 @@ namespace VGamepad
                 int right = (int)(centerX + radius);
                 int bottom = (int)(radius + radius + upperPadding);
 
-                SKPaint backPaint = new SKPaint
+                using SKPaint backPaint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = Colors.Transparent.ToSKColor(),
                     StrokeWidth = progressUtils.getFactoredWidth(radialGaugeWidth),
                     StrokeCap = SKStrokeCap.Round
                 };
-                SKPaint valuePaint = new SKPaint
+                using SKPaint valuePaint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = Colors.Red.ToSKColor(),
@@ -224,11 +222,11 @@ namespace VGamepad
                 };
 
                 SKRect arcRect = new SKRect(left, top, right, bottom);
-                SKPath backPath = new SKPath();
+                using SKPath backPath = new SKPath();
                 backPath.AddArc(arcRect, startAngle, sweepAngle);
                 canvas.DrawPath(backPath, backPaint);
 
-                SKPath valuePath = new SKPath();
+                using SKPath valuePath = new SKPath();
                 valuePath.AddArc(arcRect, startAngle, (float)sweepAngleSlider1.Value);
                 canvas.DrawPath(valuePath, valuePaint);
             }

@@ -28,73 +28,75 @@ namespace VGamepad
             // ConnectCallback.
             Task.Run(() =>
             {
-                try
+                // One call at a time builds, replaces or connects the socket.
+                lock (connectLock)
                 {
-                    if (clientSocket == null)
+                    try
                     {
-                        // With no address in memory and none saved, the user is asked for one
-                        // after a five second delay; the timer returns false so the prompt fires
-                        // once per call.
-                        if (string.IsNullOrEmpty(serverIPaddress.ToString()) && !Preferences.Default.ContainsKey("ServerIPAddress"))
+                        if (clientSocket == null)
                         {
-                            Dispatcher.StartTimer(TimeSpan.FromSeconds(5.0), () =>
+                            // With no address in memory and none saved, the user is asked for one
+                            // after a five second delay; the timer returns false so the prompt fires
+                            // once per call.
+                            if (string.IsNullOrEmpty(serverIPaddress.ToString()) && !Preferences.Default.ContainsKey("ServerIPAddress"))
                             {
-                                GetIPfromUser(true);
-                                return false;
-                            });
+                                Dispatcher.StartTimer(TimeSpan.FromSeconds(5.0), () =>
+                                {
+                                    GetIPfromUser(true);
+                                    return false;
+                                });
+                            }
+                            // A saved address is loaded only when none is held in memory, so an
+                            // address typed in this session is never replaced by the stored one.
+                            if (string.IsNullOrEmpty(serverIPaddress.ToString()) && Preferences.Default.ContainsKey("ServerIPAddress"))
+                            {
+                                serverIPaddress = TryGetSetting("ServerIPAddress", "");
+                                SetServerIPValueText(serverIPaddress.ToString());
+                            }
+                            // No socket is created until an address is known, so on first use this
+                            // call only schedules the prompt and leaves clientSocket null.
+                            if (!string.IsNullOrEmpty(serverIPaddress.ToString()))
+                            {
+                                clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                                // NoDelay turns off Nagle batching so each small button message leaves
+                                // at once instead of waiting to be merged with the next one.
+                                clientSocket.NoDelay = true;
+                                clientSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendBuffer, bufferSize);
+                                clientSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveBuffer, bufferSize);
+                                // IPAddress.Parse throws on a malformed address, and the catch below
+                                // then retries; BeginConnect only starts the connect, so Connected is
+                                // usually still false at the LED check below.
+                                clientSocket.BeginConnect(new IPEndPoint(IPAddress.Parse(serverIPaddress.ToString()), currentPort), new AsyncCallback(ConnectCallback), clientSocket);
+                            }
+
                         }
-                        // A saved address is loaded only when none is held in memory, so an
-                        // address typed in this session is never replaced by the stored one.
-                        if (string.IsNullOrEmpty(serverIPaddress.ToString()) && Preferences.Default.ContainsKey("ServerIPAddress"))
+                        else
                         {
-                            serverIPaddress = TryGetSetting("ServerIPAddress", "");
-                            SetServerIPValueText(serverIPaddress.ToString());
-                        }
-                        // No socket is created until an address is known, so on first use this
-                        // call only schedules the prompt and leaves clientSocket null.
-                        if (!string.IsNullOrEmpty(serverIPaddress.ToString()))
-                        {
-                            clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                            // NoDelay turns off Nagle batching so each small button message leaves
-                            // at once instead of waiting to be merged with the next one.
-                            clientSocket.NoDelay = true;
-                            clientSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendBuffer, bufferSize);
-                            clientSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveBuffer, bufferSize);
-                            // IPAddress.Parse throws on a malformed address, and the catch below
-                            // then retries; BeginConnect only starts the connect, so Connected is
-                            // usually still false at the LED check below.
+                            // An existing socket is disconnected with reuse allowed and then connected
+                            // again to the current address and port.
+                            DisconnectFromServer();
                             clientSocket.BeginConnect(new IPEndPoint(IPAddress.Parse(serverIPaddress.ToString()), currentPort), new AsyncCallback(ConnectCallback), clientSocket);
+
                         }
-
+                        // This reads the state just after BeginConnect, so a connect still in progress
+                        // shows as not connected here.
+                        if (clientSocket != null && clientSocket.Connected)
+                        {
+                            ShowConnectedLED(true);
+                        }
+                        else
+                        {
+                            ShowConnectedLED(false);
+                        }
                     }
-                    else
+                    catch
                     {
-                        // An existing socket is disconnected with reuse allowed and then connected
-                        // again to the current address and port.
-                        DisconnectFromServer();
-                        clientSocket.BeginConnect(new IPEndPoint(IPAddress.Parse(serverIPaddress.ToString()), currentPort), new AsyncCallback(ConnectCallback), clientSocket);
-
-                    }
-                    // This reads the state just after BeginConnect, so a connect still in progress
-                    // shows as not connected here.
-                    if (clientSocket != null && clientSocket.Connected)
-                    {
-                        ShowConnectedLED(true);
-                    }
-                    else
-                    {
+                        // Any failure drops the socket and calls Connect again 300 ms later.
                         ShowConnectedLED(false);
+                        clientSocket?.Close();
+                        clientSocket = null;
+                        WaitForConnection(300).ContinueWith(t => Connect());
                     }
-                }
-                catch
-                {
-                    // Any failure drops the socket and calls Connect again. WaitForConnection is
-                    // async void and is not awaited, so the retry starts at once rather than after
-                    // 300 ms.
-                    ShowConnectedLED(false);
-                    clientSocket = null;
-                    WaitForConnection(300);
-                    Connect();
                 }
             });
         }
@@ -248,9 +250,8 @@ namespace VGamepad
                 {
                     if (clientSocket != null)
                     {
-                        // Disconnect throws on a socket that was never connected. Any such throw
-                        // leaves handlingReconnect set to true, which stops later reconnects here.
-                        clientSocket.Disconnect(false);
+                        // Close also takes a socket that was never connected, and releases it.
+                        clientSocket.Close();
                     }
                     clientSocket = null;
                     Connect();
@@ -515,6 +516,9 @@ namespace VGamepad
                 {
                     RemoveSetting("ServerIPAddress");
                     serverIPaddress = "";
+                    // Asked for again from an empty state, as the change-IP button does, also after
+                    // an earlier No to the address prompt.
+                    getIPInUse = false;
                     DisconnectFromServer();
                     clientSocket = null;
                     Connect();
@@ -732,9 +736,9 @@ namespace VGamepad
         }
 
         /// <summary>
-        /// The delay only holds up this method, because callers cannot await an async void.
+        /// Completes after the delay, so a caller that awaits it or continues from it waits that long.
         /// </summary>
-        private async void WaitForConnection(int duration)
+        private async Task WaitForConnection(int duration)
         {
             await Task.Delay(duration);
         }
@@ -1709,7 +1713,7 @@ namespace VGamepad
                 button4.BackgroundColor = Colors.LightYellow;
                 Dispatcher.StartTimer(TimeSpan.FromSeconds(0.15), () =>
                 {
-                    button4.BackgroundColor = Colors.Transparent;
+                    ((Button)sender).BackgroundColor = Colors.Transparent;
                     return false;
                 });
             }

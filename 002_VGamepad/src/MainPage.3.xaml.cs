@@ -405,17 +405,17 @@ public partial class MainPage : ContentPage
                                     LeftCenter.IsVisible = true;
                                     RightCenter.IsVisible = true;
 
-                                    // On iOS the divisor grows with the aspect ratio. At a ratio
-                                    // of 2.16, delta is 2.16 × 2800 = 6048, so a 150-wide stick
+                                    // The divisor grows with the aspect ratio. At a ratio of
+                                    // 2.16, delta is 2.16 × 2800 = 6048, so a 150-wide stick
                                     // shifts its marker by 150 / 6048 ≈ 0.025 of the free width.
-                                    // On other platforms the current value is multiplied by the
-                                    // ratio, so it changes on each pass through here.
-                                    delta = ratio * (DeviceInfo.Platform == DevicePlatform.iOS ? 2800 : delta);
+                                    // It is taken from 2800 on each pass, so a reset or retry
+                                    // gives the same value.
+                                    delta = ratio * 2800;
 
                                     // This is the same scheme for the vertical offset. At a ratio
                                     // of 2.16, delta2 is 2.16 × 405 ≈ 875, and a 150-high stick
                                     // gives 150 / 875 ≈ 0.17.
-                                    delta2 = ratio * (DeviceInfo.Platform == DevicePlatform.iOS ? 405 : delta2);
+                                    delta2 = ratio * 405;
                                 }
                             }
                             else

@@ -1,4 +1,5 @@
 using AudioPlayEx;
+using System.Globalization;
 using Microsoft.Maui.Storage;
 using Plugin.StoreReview;
 using SkiaSharp;
@@ -32,15 +33,15 @@ public partial class MainPage : ContentPage
             {
                 var splited = value.Split(',');
 
-                LB.WidthRequest = Convert.ToDouble(splited[0]);
-                LB.HeightRequest = Convert.ToDouble(splited[1]);
+                LB.WidthRequest = Convert.ToDouble(splited[0], CultureInfo.InvariantCulture);
+                LB.HeightRequest = Convert.ToDouble(splited[1], CultureInfo.InvariantCulture);
                 LB.CornerRadius = Convert.ToInt32(splited[4]);
                 // The saved x and y are absolute offsets, turned into proportional positions by
                 // dividing by the free space left beside the control. For example, screen width
                 // 800, control width 100 and x 350 give 350 / 700 = 0.5. A width or height of -1
                 // in the rect makes the layout use WidthRequest and HeightRequest, so the size set
                 // just above takes effect.
-                Rect rect = new Rect((Convert.ToDouble(splited[2])) / (screenWidth - Convert.ToDouble(splited[0])), ((Convert.ToDouble(splited[3]))) / (screenHeight - Convert.ToDouble(splited[1])), -1, -1);
+                Rect rect = new Rect((Convert.ToDouble(splited[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited[1], CultureInfo.InvariantCulture)), -1, -1);
                 SetLayoutBounds(LB, rect);
             }
         }
@@ -54,10 +55,10 @@ public partial class MainPage : ContentPage
             {
                 var splited2 = value2.Split(',');
 
-                RB.WidthRequest = Convert.ToDouble(splited2[0]);
-                RB.HeightRequest = Convert.ToDouble(splited2[1]);
+                RB.WidthRequest = Convert.ToDouble(splited2[0], CultureInfo.InvariantCulture);
+                RB.HeightRequest = Convert.ToDouble(splited2[1], CultureInfo.InvariantCulture);
                 RB.CornerRadius = Convert.ToInt32(splited2[4]);
-                Rect rect2 = new Rect((Convert.ToDouble(splited2[2])) / (screenWidth - Convert.ToDouble(splited2[0])), ((Convert.ToDouble(splited2[3]))) / (screenHeight - Convert.ToDouble(splited2[1])), -1, -1);
+                Rect rect2 = new Rect((Convert.ToDouble(splited2[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited2[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited2[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited2[1], CultureInfo.InvariantCulture)), -1, -1);
                 SetLayoutBounds(RB, rect2);
             }
 		}
@@ -71,10 +72,10 @@ public partial class MainPage : ContentPage
             {
                 var splited3 = value3.Split(',');
 
-                LT.WidthRequest = Convert.ToDouble(splited3[0]);
-                LT.HeightRequest = Convert.ToDouble(splited3[1]);
+                LT.WidthRequest = Convert.ToDouble(splited3[0], CultureInfo.InvariantCulture);
+                LT.HeightRequest = Convert.ToDouble(splited3[1], CultureInfo.InvariantCulture);
                 LT.CornerRadius = Convert.ToInt32(splited3[4]);
-                Rect rect3 = new Rect((Convert.ToDouble(splited3[2])) / (screenWidth - Convert.ToDouble(splited3[0])), ((Convert.ToDouble(splited3[3]))) / (screenHeight - Convert.ToDouble(splited3[1])), -1, -1);
+                Rect rect3 = new Rect((Convert.ToDouble(splited3[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited3[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited3[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited3[1], CultureInfo.InvariantCulture)), -1, -1);
                 SetLayoutBounds(LT, rect3);
 
                 // The LT pressure ring is kept 5 units larger than the trigger in each direction
@@ -84,7 +85,7 @@ public partial class MainPage : ContentPage
 
                 // The canvas keeps its current requested size and only takes the trigger's
                 // proportional position.
-                var canvasRect = new Rect((Convert.ToDouble(splited3[2])) / (screenWidth - Convert.ToDouble(splited3[0])), ((Convert.ToDouble(splited3[3]))) / (screenHeight - Convert.ToDouble(splited3[1])), canvas2.WidthRequest, canvas2.HeightRequest);
+                var canvasRect = new Rect((Convert.ToDouble(splited3[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited3[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited3[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited3[1], CultureInfo.InvariantCulture)), canvas2.WidthRequest, canvas2.HeightRequest);
                 // The flags are reset to None before PositionProportional, so only position is
                 // proportional and the explicit width and height stay absolute.
                 AbsoluteLayout.SetLayoutFlags(canvas2, AbsoluteLayoutFlags.None);
@@ -102,7 +103,7 @@ public partial class MainPage : ContentPage
 					return false;
                 });
 
-                Rect pressureRect = new Rect((Convert.ToDouble(splited3[2])) / (screenWidth - Convert.ToDouble(splited3[0])), ((Convert.ToDouble(splited3[3]))) / (screenHeight - Convert.ToDouble(splited3[1])), PressureControl2.WidthRequest, PressureControl2.HeightRequest);
+                Rect pressureRect = new Rect((Convert.ToDouble(splited3[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited3[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited3[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited3[1], CultureInfo.InvariantCulture)), PressureControl2.WidthRequest, PressureControl2.HeightRequest);
                 AbsoluteLayout.SetLayoutFlags(PressureControl2, AbsoluteLayoutFlags.None);
                 AbsoluteLayout.SetLayoutFlags(PressureControl2, AbsoluteLayoutFlags.PositionProportional);
 
@@ -125,10 +126,10 @@ public partial class MainPage : ContentPage
             {
                 var splited4 = value4.Split(',');
 
-                RT.WidthRequest = Convert.ToDouble(splited4[0]);
-                RT.HeightRequest = Convert.ToDouble(splited4[1]);
+                RT.WidthRequest = Convert.ToDouble(splited4[0], CultureInfo.InvariantCulture);
+                RT.HeightRequest = Convert.ToDouble(splited4[1], CultureInfo.InvariantCulture);
                 RT.CornerRadius = Convert.ToInt32(splited4[4]);
-                Rect rect4 = new Rect((Convert.ToDouble(splited4[2])) / (screenWidth - Convert.ToDouble(splited4[0])), ((Convert.ToDouble(splited4[3]))) / (screenHeight - Convert.ToDouble(splited4[1])), -1, -1);
+                Rect rect4 = new Rect((Convert.ToDouble(splited4[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited4[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited4[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited4[1], CultureInfo.InvariantCulture)), -1, -1);
                 SetLayoutBounds(RT, rect4);
 
 
@@ -138,7 +139,7 @@ public partial class MainPage : ContentPage
                 PressureControl.WidthRequest = RT.WidthRequest + 5.0;
 				PressureControl.HeightRequest = RT.HeightRequest+5.0;
 
-				var canvasRect = new Rect((Convert.ToDouble(splited4[2])) / (screenWidth - Convert.ToDouble(splited4[0])), ((Convert.ToDouble(splited4[3]))) / (screenHeight - Convert.ToDouble(splited4[1])), canvas.WidthRequest, canvas.HeightRequest);
+				var canvasRect = new Rect((Convert.ToDouble(splited4[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited4[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited4[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited4[1], CultureInfo.InvariantCulture)), canvas.WidthRequest, canvas.HeightRequest);
 				AbsoluteLayout.SetLayoutFlags(canvas, AbsoluteLayoutFlags.None);
 				AbsoluteLayout.SetLayoutFlags(canvas, AbsoluteLayoutFlags.PositionProportional);
 
@@ -151,7 +152,7 @@ public partial class MainPage : ContentPage
 					return false;
 				});
 
-				Rect pressureRect = new Rect((Convert.ToDouble(splited4[2])) / (screenWidth - Convert.ToDouble(splited4[0])), ((Convert.ToDouble(splited4[3]))) / (screenHeight - Convert.ToDouble(splited4[1])), PressureControl.WidthRequest, PressureControl.HeightRequest);
+				Rect pressureRect = new Rect((Convert.ToDouble(splited4[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited4[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited4[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited4[1], CultureInfo.InvariantCulture)), PressureControl.WidthRequest, PressureControl.HeightRequest);
 				AbsoluteLayout.SetLayoutFlags(PressureControl, AbsoluteLayoutFlags.None);
 				AbsoluteLayout.SetLayoutFlags(PressureControl, AbsoluteLayoutFlags.PositionProportional);
 
@@ -173,10 +174,10 @@ public partial class MainPage : ContentPage
             {
                 var splited5 = value5.Split(',');
 
-                X.WidthRequest = Convert.ToDouble(splited5[0]);
-                X.HeightRequest = Convert.ToDouble(splited5[1]);
+                X.WidthRequest = Convert.ToDouble(splited5[0], CultureInfo.InvariantCulture);
+                X.HeightRequest = Convert.ToDouble(splited5[1], CultureInfo.InvariantCulture);
                 X.CornerRadius = Convert.ToInt32(splited5[4]);
-                Rect rect5 = new Rect((Convert.ToDouble(splited5[2])) / (screenWidth - Convert.ToDouble(splited5[0])), ((Convert.ToDouble(splited5[3]))) / (screenHeight - Convert.ToDouble(splited5[1])), -1, -1);
+                Rect rect5 = new Rect((Convert.ToDouble(splited5[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited5[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited5[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited5[1], CultureInfo.InvariantCulture)), -1, -1);
                 SetLayoutBounds(X, rect5);
             }
         }
@@ -188,10 +189,10 @@ public partial class MainPage : ContentPage
             {
                 var splited6 = value6.Split(',');
 
-                Y.WidthRequest = Convert.ToDouble(splited6[0]);
-                Y.HeightRequest = Convert.ToDouble(splited6[1]);
+                Y.WidthRequest = Convert.ToDouble(splited6[0], CultureInfo.InvariantCulture);
+                Y.HeightRequest = Convert.ToDouble(splited6[1], CultureInfo.InvariantCulture);
                 Y.CornerRadius = Convert.ToInt32(splited6[4]);
-                Rect rect6 = new Rect((Convert.ToDouble(splited6[2])) / (screenWidth - Convert.ToDouble(splited6[0])), ((Convert.ToDouble(splited6[3]))) / (screenHeight - Convert.ToDouble(splited6[1])), -1, -1);
+                Rect rect6 = new Rect((Convert.ToDouble(splited6[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited6[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited6[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited6[1], CultureInfo.InvariantCulture)), -1, -1);
                 SetLayoutBounds(Y, rect6);
             }
         }
@@ -203,10 +204,10 @@ public partial class MainPage : ContentPage
             {
                 var splited7 = value7.Split(',');
 
-                A.WidthRequest = Convert.ToDouble(splited7[0]);
-                A.HeightRequest = Convert.ToDouble(splited7[1]);
+                A.WidthRequest = Convert.ToDouble(splited7[0], CultureInfo.InvariantCulture);
+                A.HeightRequest = Convert.ToDouble(splited7[1], CultureInfo.InvariantCulture);
                 A.CornerRadius = Convert.ToInt32(splited7[4]);
-                Rect rect7 = new Rect((Convert.ToDouble(splited7[2])) / (screenWidth - Convert.ToDouble(splited7[0])), ((Convert.ToDouble(splited7[3]))) / (screenHeight - Convert.ToDouble(splited7[1])), -1, -1);
+                Rect rect7 = new Rect((Convert.ToDouble(splited7[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited7[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited7[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited7[1], CultureInfo.InvariantCulture)), -1, -1);
                 SetLayoutBounds(A, rect7);
             }
         }
@@ -219,10 +220,10 @@ public partial class MainPage : ContentPage
             {
                 var splited8 = value8.Split(',');
 
-                B.WidthRequest = Convert.ToDouble(splited8[0]);
-                B.HeightRequest = Convert.ToDouble(splited8[1]);
+                B.WidthRequest = Convert.ToDouble(splited8[0], CultureInfo.InvariantCulture);
+                B.HeightRequest = Convert.ToDouble(splited8[1], CultureInfo.InvariantCulture);
                 B.CornerRadius = Convert.ToInt32(splited8[4]);
-                Rect rect8 = new Rect((Convert.ToDouble(splited8[2])) / (screenWidth - Convert.ToDouble(splited8[0])), ((Convert.ToDouble(splited8[3]))) / (screenHeight - Convert.ToDouble(splited8[1])), -1, -1);
+                Rect rect8 = new Rect((Convert.ToDouble(splited8[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited8[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited8[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited8[1], CultureInfo.InvariantCulture)), -1, -1);
                 SetLayoutBounds(B, rect8);
             }
         }
@@ -234,10 +235,10 @@ public partial class MainPage : ContentPage
             if (location != null && location is String value9 && !String.IsNullOrEmpty(value9))
             {
                 var splited9 = value9.Split(',');
-                Menu.WidthRequest = Convert.ToDouble(splited9[0]);
-                Menu.HeightRequest = Convert.ToDouble(splited9[1]);
+                Menu.WidthRequest = Convert.ToDouble(splited9[0], CultureInfo.InvariantCulture);
+                Menu.HeightRequest = Convert.ToDouble(splited9[1], CultureInfo.InvariantCulture);
                 Menu.CornerRadius = Convert.ToInt32(splited9[4]);
-                Rect rect9 = new Rect((Convert.ToDouble(splited9[2])) / (screenWidth - Convert.ToDouble(splited9[0])), ((Convert.ToDouble(splited9[3]))) / (screenHeight - Convert.ToDouble(splited9[1])), -1, -1);
+                Rect rect9 = new Rect((Convert.ToDouble(splited9[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited9[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited9[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited9[1], CultureInfo.InvariantCulture)), -1, -1);
                 SetLayoutBounds(Menu, rect9);
             }
         }
@@ -248,10 +249,10 @@ public partial class MainPage : ContentPage
             if (location != null && location is String value10 && !String.IsNullOrEmpty(value10))
             {
                 var splited10 = value10.Split(',');
-                View.WidthRequest = Convert.ToDouble(splited10[0]);
-                View.HeightRequest = Convert.ToDouble(splited10[1]);
+                View.WidthRequest = Convert.ToDouble(splited10[0], CultureInfo.InvariantCulture);
+                View.HeightRequest = Convert.ToDouble(splited10[1], CultureInfo.InvariantCulture);
                 View.CornerRadius = Convert.ToInt32(splited10[4]);
-                Rect rect10 = new Rect((Convert.ToDouble(splited10[2])) / (screenWidth - Convert.ToDouble(splited10[0])), ((Convert.ToDouble(splited10[3]))) / (screenHeight - Convert.ToDouble(splited10[1])), -1, -1);
+                Rect rect10 = new Rect((Convert.ToDouble(splited10[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited10[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited10[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited10[1], CultureInfo.InvariantCulture)), -1, -1);
                 SetLayoutBounds(View, rect10);
             }
         }
@@ -262,10 +263,10 @@ public partial class MainPage : ContentPage
             if (location != null && location is String value11 && !String.IsNullOrEmpty(value11))
             {
                 var splited11 = value11.Split(',');
-                Guide.WidthRequest = Convert.ToDouble(splited11[0]);
-                Guide.HeightRequest = Convert.ToDouble(splited11[1]);
+                Guide.WidthRequest = Convert.ToDouble(splited11[0], CultureInfo.InvariantCulture);
+                Guide.HeightRequest = Convert.ToDouble(splited11[1], CultureInfo.InvariantCulture);
                 Guide.CornerRadius = Convert.ToInt32(splited11[4]);
-                Rect rect11 = new Rect((Convert.ToDouble(splited11[2])) / (screenWidth - Convert.ToDouble(splited11[0])), ((Convert.ToDouble(splited11[3]))) / (screenHeight - Convert.ToDouble(splited11[1])), -1, -1);
+                Rect rect11 = new Rect((Convert.ToDouble(splited11[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited11[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited11[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited11[1], CultureInfo.InvariantCulture)), -1, -1);
                 SetLayoutBounds(Guide, rect11);
             }
         }
@@ -278,9 +279,9 @@ public partial class MainPage : ContentPage
                 var splited12 = value12.Split(',');
                 // Touchpad, joysticks, pressure controls, canvases and the navigation button do
                 // not set a corner radius, so the fifth field is read only by the buttons.
-                Touchpad.WidthRequest = Convert.ToDouble(splited12[0]);
-                Touchpad.HeightRequest = Convert.ToDouble(splited12[1]);
-                Rect rect12 = new Rect((Convert.ToDouble(splited12[2])) / (screenWidth - Convert.ToDouble(splited12[0])), ((Convert.ToDouble(splited12[3]))) / (screenHeight - Convert.ToDouble(splited12[1])), -1, -1);
+                Touchpad.WidthRequest = Convert.ToDouble(splited12[0], CultureInfo.InvariantCulture);
+                Touchpad.HeightRequest = Convert.ToDouble(splited12[1], CultureInfo.InvariantCulture);
+                Rect rect12 = new Rect((Convert.ToDouble(splited12[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited12[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited12[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited12[1], CultureInfo.InvariantCulture)), -1, -1);
                 SetLayoutBounds(Touchpad, rect12);
             }
         }
@@ -291,10 +292,10 @@ public partial class MainPage : ContentPage
             if (location != null && location is String value13 && !String.IsNullOrEmpty(value13))
             {
                 var splited13 = value13.Split(',');
-                Rec.WidthRequest = Convert.ToDouble(splited13[0]);
-                Rec.HeightRequest = Convert.ToDouble(splited13[1]);
+                Rec.WidthRequest = Convert.ToDouble(splited13[0], CultureInfo.InvariantCulture);
+                Rec.HeightRequest = Convert.ToDouble(splited13[1], CultureInfo.InvariantCulture);
                 Rec.CornerRadius = Convert.ToInt32(splited13[4]);
-                Rect rect13 = new Rect((Convert.ToDouble(splited13[2])) / (screenWidth - Convert.ToDouble(splited13[0])), ((Convert.ToDouble(splited13[3]))) / (screenHeight - Convert.ToDouble(splited13[1])), -1, -1);
+                Rect rect13 = new Rect((Convert.ToDouble(splited13[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited13[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited13[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited13[1], CultureInfo.InvariantCulture)), -1, -1);
                 SetLayoutBounds(Rec, rect13);
             }
         }
@@ -306,10 +307,10 @@ public partial class MainPage : ContentPage
             if (location != null && location is String value14 && !String.IsNullOrEmpty(value14))
             {
                 var splited14 = value14.Split(',');
-                Talk.WidthRequest = Convert.ToDouble(splited14[0]);
-                Talk.HeightRequest = Convert.ToDouble(splited14[1]);
+                Talk.WidthRequest = Convert.ToDouble(splited14[0], CultureInfo.InvariantCulture);
+                Talk.HeightRequest = Convert.ToDouble(splited14[1], CultureInfo.InvariantCulture);
                 Talk.CornerRadius = Convert.ToInt32(splited14[4]);
-                Rect rect14 = new Rect((Convert.ToDouble(splited14[2])) / (screenWidth - Convert.ToDouble(splited14[0])), ((Convert.ToDouble(splited14[3]))) / (screenHeight - Convert.ToDouble(splited14[1])), -1, -1);
+                Rect rect14 = new Rect((Convert.ToDouble(splited14[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited14[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited14[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited14[1], CultureInfo.InvariantCulture)), -1, -1);
                 SetLayoutBounds(Talk, rect14);
             }
         }
@@ -321,9 +322,9 @@ public partial class MainPage : ContentPage
             if (location != null && location is String value15 && !String.IsNullOrEmpty(value15))
             {
                 var splited15 = value15.Split(',');
-                JoystickControl.WidthRequest = Convert.ToDouble(splited15[0]);
-                JoystickControl.HeightRequest = Convert.ToDouble(splited15[1]);
-                Rect rect15 = new Rect((Convert.ToDouble(splited15[2])) / (screenWidth - Convert.ToDouble(splited15[0])), ((Convert.ToDouble(splited15[3]))) / (screenHeight - Convert.ToDouble(splited15[1])), -1, -1);
+                JoystickControl.WidthRequest = Convert.ToDouble(splited15[0], CultureInfo.InvariantCulture);
+                JoystickControl.HeightRequest = Convert.ToDouble(splited15[1], CultureInfo.InvariantCulture);
+                Rect rect15 = new Rect((Convert.ToDouble(splited15[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited15[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited15[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited15[1], CultureInfo.InvariantCulture)), -1, -1);
                 SetLayoutBounds(JoystickControl, rect15);
                 // The centre buttons are repositioned after the joystick gets its new bounds. The
                 // flags pick the first joystick here and the second one in the next block.
@@ -338,9 +339,9 @@ public partial class MainPage : ContentPage
             if (location != null && location is String value16 && !String.IsNullOrEmpty(value16))
             {
                 var splited16 = value16.Split(',');
-                JoystickControl2.WidthRequest = Convert.ToDouble(splited16[0]);
-                JoystickControl2.HeightRequest = Convert.ToDouble(splited16[1]);
-                Rect rect16 = new Rect((Convert.ToDouble(splited16[2])) / (screenWidth - Convert.ToDouble(splited16[0])), ((Convert.ToDouble(splited16[3]))) / (screenHeight - Convert.ToDouble(splited16[1])), -1, -1);
+                JoystickControl2.WidthRequest = Convert.ToDouble(splited16[0], CultureInfo.InvariantCulture);
+                JoystickControl2.HeightRequest = Convert.ToDouble(splited16[1], CultureInfo.InvariantCulture);
+                Rect rect16 = new Rect((Convert.ToDouble(splited16[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited16[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited16[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited16[1], CultureInfo.InvariantCulture)), -1, -1);
                 SetLayoutBounds(JoystickControl2, rect16);
                 MoveJoyCenterButtons(false, true);
 
@@ -356,10 +357,10 @@ public partial class MainPage : ContentPage
 			{
 				var splited17 = value17.Split(',');
 				
-				PressureControl.WidthRequest = Convert.ToDouble(splited17[0]);
-				PressureControl.HeightRequest = Convert.ToDouble(splited17[1]);
+				PressureControl.WidthRequest = Convert.ToDouble(splited17[0], CultureInfo.InvariantCulture);
+				PressureControl.HeightRequest = Convert.ToDouble(splited17[1], CultureInfo.InvariantCulture);
 				
-				Rect rect17 = new Rect((Convert.ToDouble(splited17[2])) / (screenWidth - Convert.ToDouble(splited17[0])), ((Convert.ToDouble(splited17[3]))) / (screenHeight - Convert.ToDouble(splited17[1])), -1, -1);
+				Rect rect17 = new Rect((Convert.ToDouble(splited17[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited17[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited17[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited17[1], CultureInfo.InvariantCulture)), -1, -1);
 				SetLayoutBounds(PressureControl, rect17);
 			
 			}
@@ -371,9 +372,9 @@ public partial class MainPage : ContentPage
             if (location != null && location is String value18 && !String.IsNullOrEmpty(value18))
             {
                 var splited18 = value18.Split(',');
-                PressureControl2.WidthRequest = Convert.ToDouble(splited18[0]);
-                PressureControl2.HeightRequest = Convert.ToDouble(splited18[1]);
-                Rect rect18 = new Rect((Convert.ToDouble(splited18[2])) / (screenWidth - Convert.ToDouble(splited18[0])), ((Convert.ToDouble(splited18[3]))) / (screenHeight - Convert.ToDouble(splited18[1])), -1, -1);
+                PressureControl2.WidthRequest = Convert.ToDouble(splited18[0], CultureInfo.InvariantCulture);
+                PressureControl2.HeightRequest = Convert.ToDouble(splited18[1], CultureInfo.InvariantCulture);
+                Rect rect18 = new Rect((Convert.ToDouble(splited18[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited18[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited18[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited18[1], CultureInfo.InvariantCulture)), -1, -1);
                 SetLayoutBounds(PressureControl2, rect18);
             }
         }
@@ -386,9 +387,9 @@ public partial class MainPage : ContentPage
                 var splited19 = value19.Split(',');
                 // Here the rect is built before the requested size is set, but both use the same
                 // parsed width and height, so the order does not change the result.
-                Rect rect19 = new Rect((Convert.ToDouble(splited19[2])) / (screenWidth - Convert.ToDouble(splited19[0])), ((Convert.ToDouble(splited19[3]))) / (screenHeight - Convert.ToDouble(splited19[1])), -1, -1);
-                canvas.WidthRequest = Convert.ToDouble(splited19[0]);
-                canvas.HeightRequest = Convert.ToDouble(splited19[1]);
+                Rect rect19 = new Rect((Convert.ToDouble(splited19[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited19[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited19[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited19[1], CultureInfo.InvariantCulture)), -1, -1);
+                canvas.WidthRequest = Convert.ToDouble(splited19[0], CultureInfo.InvariantCulture);
+                canvas.HeightRequest = Convert.ToDouble(splited19[1], CultureInfo.InvariantCulture);
                 SetLayoutBounds(canvas, rect19);
             }
         }
@@ -399,9 +400,9 @@ public partial class MainPage : ContentPage
             if (location != null && location is String value20 && !String.IsNullOrEmpty(value20))
             {
                 var splited20 = value20.Split(',');
-                Rect rect20 = new Rect((Convert.ToDouble(splited20[2])) / (screenWidth - Convert.ToDouble(splited20[0])), ((Convert.ToDouble(splited20[3]))) / (screenHeight - Convert.ToDouble(splited20[1])), -1, -1);
-				canvas2.WidthRequest = Convert.ToDouble(splited20[0]);
-                canvas2.HeightRequest = Convert.ToDouble(splited20[1]);
+                Rect rect20 = new Rect((Convert.ToDouble(splited20[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited20[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited20[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited20[1], CultureInfo.InvariantCulture)), -1, -1);
+				canvas2.WidthRequest = Convert.ToDouble(splited20[0], CultureInfo.InvariantCulture);
+                canvas2.HeightRequest = Convert.ToDouble(splited20[1], CultureInfo.InvariantCulture);
                 SetLayoutBounds(canvas2, rect20);
             }
         }
@@ -412,9 +413,9 @@ public partial class MainPage : ContentPage
             if (location != null && location is String value21 && !String.IsNullOrEmpty(value21))
             {
                 var splited21 = value21.Split(',');
-                NavigationButton.WidthRequest = Convert.ToDouble(splited21[0]);
-                NavigationButton.HeightRequest = Convert.ToDouble(splited21[1]);
-                Rect rect21 = new Rect((Convert.ToDouble(splited21[2])) / (screenWidth - Convert.ToDouble(splited21[0])), ((Convert.ToDouble(splited21[3]))) / (screenHeight - Convert.ToDouble(splited21[1])), -1, -1);
+                NavigationButton.WidthRequest = Convert.ToDouble(splited21[0], CultureInfo.InvariantCulture);
+                NavigationButton.HeightRequest = Convert.ToDouble(splited21[1], CultureInfo.InvariantCulture);
+                Rect rect21 = new Rect((Convert.ToDouble(splited21[2], CultureInfo.InvariantCulture)) / (screenWidth - Convert.ToDouble(splited21[0], CultureInfo.InvariantCulture)), ((Convert.ToDouble(splited21[3], CultureInfo.InvariantCulture))) / (screenHeight - Convert.ToDouble(splited21[1], CultureInfo.InvariantCulture)), -1, -1);
                 SetLayoutBounds(NavigationButton, rect21);
             }
         }
@@ -441,6 +442,8 @@ public partial class MainPage : ContentPage
     async void ChangeToBlack(object sender, EventArgs e)
     {
        RemoveSetting("ControllerTheme");
+        // The theme a start takes when none is stored: the plain background.
+        SetFirstControllerTheme();
     }
 
     async void ChangeToGreen(object sender, EventArgs e)

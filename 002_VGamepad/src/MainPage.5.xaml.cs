@@ -509,9 +509,9 @@ namespace VGamepad
         }
 
         /// <summary>
-        /// Lays the button's overlay image over the element's current Bounds. Bounds are only
-        /// current after a layout pass, so calls made straight after SetLayoutBounds can place the
-        /// image at the old position.
+        /// Lays the button's overlay image over the element's Bounds. Bounds are only current after
+        /// a layout pass, so they are read once the pass that a SetLayoutBounds just asked for has
+        /// run, and calls made straight after SetLayoutBounds place the image at the new position.
         /// </summary>
         private void SetImageOnButton(View element)
         {
@@ -523,23 +523,28 @@ namespace VGamepad
             }
 
             var image = GetImage(element);
-            var rect = element.Bounds;
-            // The image is laid out in absolute coordinates while the button's Bounds already
-            // include the iOS safe-area inset, so a share of each inset is taken off the left and
-            // right edges. Both insets are divided by 1.5; for example a 48 point left inset moves
-            // the image's left edge 32 points to the left.
-            rect.Left -= iosLeftSafeArea / 1.5;
-            rect.Right -= iosRightSafeArea / 1.5;
+            Dispatcher.Dispatch(() =>
+            {
+                var rect = element.Bounds;
+                // The image is laid out in absolute coordinates while the button's Bounds already
+                // include the iOS safe-area inset, so a share of each inset is taken off the left and
+                // right edges. Both insets are divided by 1.5; for example a 48 point left inset moves
+                // the image's left edge 32 points to the left.
+                rect.Left -= iosLeftSafeArea / 1.5;
+                rect.Right -= iosRightSafeArea / 1.5;
 
-            // Copying the requested size keeps the overlay the same size as the control under it,
-            // even where the Bounds rectangle was shifted above.
-            image.WidthRequest = element.WidthRequest;
-            image.HeightRequest = element.HeightRequest;
-            // The flags are cleared so the layout reads the rectangle as device-independent units.
-            // With proportional flags a Bounds value such as 120 would be read as 120 times the
-            // layout width.
-            AbsoluteLayout.SetLayoutFlags(image, AbsoluteLayoutFlags.None);
-            SetLayoutBounds(image, rect);
+                // Copying the requested size keeps the overlay the same size as the control under it,
+                // even where the Bounds rectangle was shifted above.
+                image.WidthRequest = element.WidthRequest;
+                image.HeightRequest = element.HeightRequest;
+                // The flags are cleared so the layout reads the rectangle as device-independent units.
+                // With proportional flags a Bounds value such as 120 would be read as 120 times the
+                // layout width.
+                AbsoluteLayout.SetLayoutFlags(image, AbsoluteLayoutFlags.None);
+                SetLayoutBounds(image, rect);
+                // A picture taken out of the logical tree asks for no layout pass of its own.
+                InvalidateMeasure();
+            });
         }
     }
 }

@@ -570,10 +570,13 @@ namespace VGamepad
                 return;
 
             isLoopTimerRunning = true;
+            var run = ++loopTimerRuns;
             // Ticks every moveSpeed milliseconds. Returning false from the callback ends the
-            // timer.
+            // timer, and a timer that a release and a new press have replaced ends unticked.
             Dispatcher.StartTimer(TimeSpan.FromMilliseconds((double)moveSpeed), () =>
             {
+                if (run != loopTimerRuns)
+                    return false;
                 LoopTimerEvent();
                 return isLoopTimerRunning;
             });

@@ -233,14 +233,14 @@ namespace VGamepad
                                     var LTscaledPosition = new Microsoft.Maui.Graphics.Rect(LTbounds.X / (screenWidth - LTbounds.Width), LTbounds.Y / (screenHeight - LTbounds.Height), -1, -1);
                                     // LT is relocated before canvas2, and the image is refreshed
                                     // on LT only once both have moved.
-                                    var LTfitable = RelocateItem(LT, LTscaledPosition, bounds);
+                                    var LTfitable = RelocateItem(LT, LTscaledPosition, LTbounds);
 
                                     if (LTfitable)
                                     {
                                         var canvas2BoundsOrg = canvas2.Bounds;
                                         var canvas2Bounds = new Microsoft.Maui.Graphics.Rect(canvas2BoundsOrg.X, canvas2BoundsOrg.Y - changeUnit, canvas2BoundsOrg.Width, canvas2BoundsOrg.Height);
                                         var canvas2scaledPosition = new Microsoft.Maui.Graphics.Rect(canvas2Bounds.X / (screenWidth - canvas2Bounds.Width), canvas2Bounds.Y / (screenHeight - canvas2Bounds.Height), -1, -1);
-                                        var canvas2fitable = RelocateItem(canvas2, canvas2scaledPosition, bounds);
+                                        var canvas2fitable = RelocateItem(canvas2, canvas2scaledPosition, canvas2Bounds);
 
                                         if (canvas2fitable && noBackground)
                                             SetImageOnButton(LT);
@@ -253,14 +253,14 @@ namespace VGamepad
                                     var RTscaledPosition = new Microsoft.Maui.Graphics.Rect(RTbounds.X / (screenWidth - RTbounds.Width), RTbounds.Y / (screenHeight - RTbounds.Height), -1, -1);
                                     // RT is relocated before canvas, and the image is refreshed on
                                     // RT only once both have moved.
-                                    var RTfitable = RelocateItem(RT, RTscaledPosition, bounds);
+                                    var RTfitable = RelocateItem(RT, RTscaledPosition, RTbounds);
 
                                     if (RTfitable)
                                     {
                                         var canvasBoundsOrg = canvas.Bounds;
                                         var canvasBounds = new Microsoft.Maui.Graphics.Rect(canvasBoundsOrg.X, canvasBoundsOrg.Y - changeUnit, canvasBoundsOrg.Width, canvasBoundsOrg.Height);
                                         var canvasScaledPosition = new Microsoft.Maui.Graphics.Rect(canvasBounds.X / (screenWidth - canvasBounds.Width), canvasBounds.Y / (screenHeight - canvasBounds.Height), -1, -1);
-                                        var canvasFitable = RelocateItem(canvas, canvasScaledPosition, bounds);
+                                        var canvasFitable = RelocateItem(canvas, canvasScaledPosition, canvasBounds);
 
                                         if (canvasFitable && noBackground)
                                             SetImageOnButton(RT);
@@ -283,14 +283,14 @@ namespace VGamepad
                                         var LTboundsOrg = LT.Bounds;
                                         var LTbounds = new Microsoft.Maui.Graphics.Rect(LTboundsOrg.X, LTboundsOrg.Y + changeUnit, LTboundsOrg.Width, LTboundsOrg.Height);
                                         var LTscaledPosition = new Microsoft.Maui.Graphics.Rect(LTbounds.X / (screenWidth - LTbounds.Width), LTbounds.Y / (screenHeight - LTbounds.Height), -1, -1);
-                                        var LTfitable = RelocateItem(LT, LTscaledPosition, bounds1);
+                                        var LTfitable = RelocateItem(LT, LTscaledPosition, LTbounds);
 
                                         if (LTfitable)
                                         {
                                             var canvas2BoundsOrg = canvas2.Bounds;
                                             var canvas2Bounds = new Microsoft.Maui.Graphics.Rect(canvas2BoundsOrg.X, canvas2BoundsOrg.Y + changeUnit, canvas2BoundsOrg.Width, canvas2BoundsOrg.Height);
                                             var canvas2scaledPosition = new Microsoft.Maui.Graphics.Rect(canvas2Bounds.X / (screenWidth - canvas2Bounds.Width), canvas2Bounds.Y / (screenHeight - canvas2Bounds.Height), -1, -1);
-                                            var canvas2fitable = RelocateItem(canvas2, canvas2scaledPosition, bounds1);
+                                            var canvas2fitable = RelocateItem(canvas2, canvas2scaledPosition, canvas2Bounds);
 
                                             if (canvas2fitable && noBackground)
                                                 SetImageOnButton(LT);
@@ -301,14 +301,14 @@ namespace VGamepad
                                         var RTboundsOrg = RT.Bounds;
                                         var RTbounds = new Microsoft.Maui.Graphics.Rect(RTboundsOrg.X, RTboundsOrg.Y + changeUnit, RTboundsOrg.Width, RTboundsOrg.Height);
                                         var RTscaledPosition = new Microsoft.Maui.Graphics.Rect(RTbounds.X / (screenWidth - RTbounds.Width), RTbounds.Y / (screenHeight - RTbounds.Height), -1, -1);
-                                        var RTfitable = RelocateItem(RT, RTscaledPosition, bounds1);
+                                        var RTfitable = RelocateItem(RT, RTscaledPosition, RTbounds);
 
                                         if (RTfitable)
                                         {
                                             var canvasBoundsOrg = canvas.Bounds;
                                             var canvasBounds = new Microsoft.Maui.Graphics.Rect(canvasBoundsOrg.X, canvasBoundsOrg.Y + changeUnit, canvasBoundsOrg.Width, canvasBoundsOrg.Height);
                                             var canvasScaledPosition = new Microsoft.Maui.Graphics.Rect(canvasBounds.X / (screenWidth - canvasBounds.Width), canvasBounds.Y / (screenHeight - canvasBounds.Height), -1, -1);
-                                            var canvasFitable = RelocateItem(canvas, canvasScaledPosition, bounds1);
+                                            var canvasFitable = RelocateItem(canvas, canvasScaledPosition, canvasBounds);
 
                                             if (canvasFitable && noBackground)
                                                 SetImageOnButton(RT);

@@ -66,10 +66,13 @@ public partial class MainPage : ContentPage
         if (reArrange)
         {
             SaveCustomCoordinates();
+            // UnselectCanvases clears the selection that is marked again below.
+            var chosenCanvas = selectedCanvas;
             UnselectCanvases();
             UnselectTouchButton();
             UnselectJoysticks();
             UnselectButtons();
+            selectedCanvas = chosenCanvas;
             selectedCanvas.Opacity = .5;
             selectedCanvas.BackgroundColor = color;
         }
@@ -239,7 +242,7 @@ public partial class MainPage : ContentPage
             // X is stored without the iOS left safe area. For example, Bounds.X = 120 with
             // iosLeftSafeArea = 44 is stored as 76, so the inset is left out of what is saved.
             string saveString =
-                $"{selectedButton.Width},{selectedButton.Height},{selectedButton.Bounds.X - iosLeftSafeArea},{selectedButton.Bounds.Y},{selectedButton.CornerRadius}";
+                FormattableString.Invariant($"{selectedButton.Width},{selectedButton.Height},{selectedButton.Bounds.X - iosLeftSafeArea},{selectedButton.Bounds.Y},{selectedButton.CornerRadius}");
             RemoveSetting(controllerTheme + "_" + selectedButton.Text);
             Preferences.Default.Set(controllerTheme + "_" + selectedButton.Text, saveString);
             // Moving one face button re-adjusts the A/B/X/Y group.
@@ -251,7 +254,7 @@ public partial class MainPage : ContentPage
         else if (selectedImageButton != null)
         {
             string saveString =
-                $"{selectedImageButton.Width},{selectedImageButton.Height},{selectedImageButton.Bounds.X - iosLeftSafeArea},{selectedImageButton.Bounds.Y},{selectedImageButton.CornerRadius}";
+                FormattableString.Invariant($"{selectedImageButton.Width},{selectedImageButton.Height},{selectedImageButton.Bounds.X - iosLeftSafeArea},{selectedImageButton.Bounds.Y},{selectedImageButton.CornerRadius}");
             RemoveSetting(controllerTheme + "_" + selectedImageButton.ClassId);
             Preferences.Default.Set(controllerTheme + "_" + selectedImageButton.ClassId, saveString);
             if (selectedImageButton.ClassId == "A" || selectedImageButton.ClassId == "B"
@@ -262,7 +265,7 @@ public partial class MainPage : ContentPage
         }
         else if (selectedCanvas != null)
         {
-            string canvasString = $"{selectedCanvas.Width},{selectedCanvas.Height},{selectedCanvas.Bounds.X - iosLeftSafeArea},{selectedCanvas.Bounds.Y}";
+            string canvasString = FormattableString.Invariant($"{selectedCanvas.Width},{selectedCanvas.Height},{selectedCanvas.Bounds.X - iosLeftSafeArea},{selectedCanvas.Bounds.Y}");
             RemoveSetting(controllerTheme + "_" + selectedCanvas.ClassId);
             Preferences.Default.Set(controllerTheme + "_" + selectedCanvas.ClassId, canvasString);
 
@@ -272,20 +275,20 @@ public partial class MainPage : ContentPage
             if (selectedCanvas.ClassId.Contains("2"))
             {
                 string RTSaveString_2 =
-                   $"{LT.Width},{LT.Height},{LT.Bounds.X - iosLeftSafeArea},{LT.Bounds.Y},{LT.CornerRadius}";
+                   FormattableString.Invariant($"{LT.Width},{LT.Height},{LT.Bounds.X - iosLeftSafeArea},{LT.Bounds.Y},{LT.CornerRadius}");
                 RemoveSetting(controllerTheme + "_" + LT.Text);
                 Preferences.Default.Set(controllerTheme + "_" + LT.Text, RTSaveString_2);
-                string buttonString = $"{canvas2.Width},{canvas2.Height},{canvas2.Bounds.X - iosLeftSafeArea},{canvas2.Bounds.Y}";
+                string buttonString = FormattableString.Invariant($"{canvas2.Width},{canvas2.Height},{canvas2.Bounds.X - iosLeftSafeArea},{canvas2.Bounds.Y}");
                 RemoveSetting(controllerTheme + "_" + canvas2.ClassId);
                 Preferences.Default.Set(controllerTheme + "_" + canvas2.ClassId, buttonString);
             }
             else
             {
                 string RTSaveString =
-                   $"{RT.Width},{RT.Height},{RT.Bounds.X - iosLeftSafeArea},{RT.Bounds.Y},{RT.CornerRadius}";
+                   FormattableString.Invariant($"{RT.Width},{RT.Height},{RT.Bounds.X - iosLeftSafeArea},{RT.Bounds.Y},{RT.CornerRadius}");
                 RemoveSetting(controllerTheme + "_" + RT.Text);
                 Preferences.Default.Set(controllerTheme + "_" + RT.Text, RTSaveString);
-                string buttonString = $"{canvas.Width},{canvas.Height},{canvas.Bounds.X - iosLeftSafeArea},{canvas.Bounds.Y}";
+                string buttonString = FormattableString.Invariant($"{canvas.Width},{canvas.Height},{canvas.Bounds.X - iosLeftSafeArea},{canvas.Bounds.Y}");
                 RemoveSetting(controllerTheme + "_" + canvas.ClassId);
                 Preferences.Default.Set(controllerTheme + "_" + canvas.ClassId, buttonString);
             }
@@ -293,14 +296,14 @@ public partial class MainPage : ContentPage
         }
         else if (selectedJoystick != null)
         {
-            string canvasString = $"{selectedJoystick.Width}," +
-            $"{selectedJoystick.Height},{selectedJoystick.Bounds.X - iosLeftSafeArea},{selectedJoystick.Bounds.Y}";
+            string canvasString = FormattableString.Invariant($"{selectedJoystick.Width},") +
+            FormattableString.Invariant($"{selectedJoystick.Height},{selectedJoystick.Bounds.X - iosLeftSafeArea},{selectedJoystick.Bounds.Y}");
             RemoveSetting(controllerTheme + "_" + selectedJoystick.ClassId);
             Preferences.Default.Set(controllerTheme + "_" + selectedJoystick.ClassId, canvasString);
         }
         else if (selectedTouchButton != null)
         {
-            string canvasString = $"{selectedTouchButton.Width},{selectedTouchButton.Height},{selectedTouchButton.Bounds.X - iosLeftSafeArea},{selectedTouchButton.Bounds.Y}";
+            string canvasString = FormattableString.Invariant($"{selectedTouchButton.Width},{selectedTouchButton.Height},{selectedTouchButton.Bounds.X - iosLeftSafeArea},{selectedTouchButton.Bounds.Y}");
             RemoveSetting(controllerTheme + "_" + selectedTouchButton.ClassId);
             Preferences.Default.Set(controllerTheme + "_" + selectedTouchButton.ClassId, canvasString);
         }

@@ -324,7 +324,7 @@ public partial class MainPage : ContentPage
 
     void SuggestMotionControl()
     {
-        Task.Run(
+        RunOnUiThread(
             () => AskMotionControl());
     }
 
@@ -332,7 +332,7 @@ public partial class MainPage : ContentPage
     {
         if (confirmConfigShown || getIPInUse || reEnterIPInUse || getPassInUse)
         {
-            WaitForConnection(3000);
+            await WaitForConnection(3000);
             AskMotionControl();
             return;
         }
@@ -364,7 +364,10 @@ public partial class MainPage : ContentPage
             up = "U";
             down = "D";
             reverse = true;
-            magicNumber = -2;
+            if (xAxisOnly)
+                magicNumber = 0;
+            else
+                magicNumber = -2;
             RemoveSetting("Reverse");
             Preferences.Default.Set("Reverse", reverse);
 

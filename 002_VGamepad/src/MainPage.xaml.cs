@@ -108,7 +108,7 @@ public partial class MainPage : ContentPage
                                 StartCommunicating("released:allall");
                                 return false;
                             });
-                    });
+                    }).ContinueWith(t => HandleReconnect(), TaskContinuationOptions.OnlyOnFaulted);
                 }
 
             }
@@ -161,7 +161,7 @@ public partial class MainPage : ContentPage
 
     void SuggestJoy1MotionSwitch()
     {
-        Task.Run(() =>
+        RunOnUiThread(() =>
         {
             AskMotionControl();
 
@@ -528,8 +528,13 @@ public partial class MainPage : ContentPage
             }
 
             #endregion
-            this.Dispatcher.StartTimer(TimeSpan.FromSeconds(1), MouseReport);
-            this.Dispatcher.StartTimer(TimeSpan.FromSeconds(5), CollectGarbage);
+            // The repeating timers are started on the first appearance only; they never stop.
+            if (!timersStarted)
+            {
+                timersStarted = true;
+                this.Dispatcher.StartTimer(TimeSpan.FromSeconds(1), MouseReport);
+                this.Dispatcher.StartTimer(TimeSpan.FromSeconds(5), CollectGarbage);
+            }
 
             deviceName = GetDeviceName();
             MouseControlSwitchObject = TryGetSetting("MouseControlSwitch", mouseControl);

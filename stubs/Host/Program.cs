@@ -141,7 +141,8 @@ void Touch(View view, string what, double x, double y)
     var density = DeviceDisplay.MainDisplayInfo.Density;
     var now = Environment.TickCount64;
     downTime = what == "down" ? now : downTime;
-    var action = what == "down" ? MotionEventActions.Down : what == "move" ? MotionEventActions.Move : MotionEventActions.Up;
+    var action = what == "down" ? MotionEventActions.Down : what == "move" ? MotionEventActions.Move
+        : what == "cancel" ? MotionEventActions.Cancel : MotionEventActions.Up;
     native.DispatchTouchEvent(MotionEvent.Obtain(downTime, now, action, (float)(native.Left + x * density), (float)(native.Top + y * density), 0));
 }
 

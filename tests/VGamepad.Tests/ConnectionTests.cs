@@ -18,8 +18,9 @@ public class ConnectionTests
         Assert.Equal("127.0.0.1", phone.Stored("ServerIPAddress"));
     }
 
-    // With no address the app asks after 5 s and rejects 1.2.3; the change-IP button takes a good one, which is
-    // shown, connected to and saved.
+    // With no address the app asks after 5 s and rejects 1.2.3; an address with a stray space passes that check but
+    // does not parse, and the app keeps trying it until the change-IP button takes a good one, which is shown,
+    // connected to and saved.
     [Fact]
     public void EnteredAddressIsCheckedShownConnectedToAndSaved()
     {
@@ -27,7 +28,8 @@ public class ConnectionTests
         phone.Host.WaitFor("sheet: IP Address Required.");
         phone.Host.Send("answer Yes", "answer 1.2.3");
         phone.Host.WaitFor("dialog: Warning | Wrong IP Format! | Ok");
-        phone.Host.Send("answer Ok", "click ChangeIPButton", "answer Yes", "answer 127.0.0.1", "wait 500", "show ServerIPValue");
+        phone.Host.Send("answer Ok", "click ChangeIPButton", "answer Yes", "answer 127.0. 0.1", "wait 3000",
+            "click ChangeIPButton", "answer Yes", "answer 127.0.0.1", "wait 500", "show ServerIPValue");
         Assert.EndsWith(" text=127.0.0.1", phone.Host.WaitFor("show ServerIPValue"));
         phone.Server.WaitFor("registered ");
         phone.Restart();

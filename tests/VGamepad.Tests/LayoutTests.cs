@@ -47,6 +47,11 @@ public class LayoutTests
         Assert.Contains("visible=False", phone.Show("A_PSimage"));
         Assert.Contains("source=xbox.png ", phone.Show("Guide"));
         Assert.Equal("XboxOneSGreen.png", phone.Stored("ControllerTheme"));
+
+        // Black is the theme a start takes when none is stored: the plain background.
+        phone.Host.Send("click BlackThemeButton");
+        Assert.Contains("source=xboxnone ", phone.Show("mainPage"));
+        Assert.Equal("XBOXnone.png", phone.Stored("ControllerTheme"));
     }
 
     [Fact]
@@ -58,6 +63,7 @@ public class LayoutTests
         phone.Host.Send("toggle RearrangeSwitch on", "click X", "press Enlarge", "wait 100", "release Enlarge",
             "press Down", "wait 2000", "release Down", "wait 300");
         var moved = Bounds(phone, "X");
+        AssertSameBounds(moved, Bounds(phone, "X_image"));
         Assert.True(moved[2] > start[2] && moved[3] > start[3], "X did not grow");
         Assert.True(moved[1] > start[1], "X did not move down");
         // It stops at the banner (a no-go zone), less than two steps above it.
@@ -71,6 +77,17 @@ public class LayoutTests
         phone.Host.Send("click ResetButton");
         Assert.Null(phone.Stored("XBOXnone.png_X"));
         Assert.NotEqual(moved[1], Bounds(phone, "X")[1]);
+    }
+
+    // A trigger's release selects its pressure control; moving that moves the trigger along, which stops at the
+    // banner by its own place (in this theme LT sits above the banner).
+    [Fact]
+    public void ATriggerMovedThroughItsPressureControlStopsAtTheBanner()
+    {
+        using var phone = new Phone().WithSettings(("ControllerTheme", "XboxOneSGreen.png")).Start();
+        phone.Host.Send("wait 1000", "toggle RearrangeSwitch on", "release LT", "press Down", "wait 3000", "release Down", "wait 300");
+        var trigger = Bounds(phone, "LT");
+        Assert.InRange(trigger[1] + trigger[3], Bounds(phone, "AdMobViewer")[1] - 4, Bounds(phone, "AdMobViewer")[1]);
     }
 
     [Fact]
@@ -105,7 +122,8 @@ public class LayoutTests
     [Fact]
     public void EachKindOfControlIsSavedWithItsFieldsAndPutBackAfterARestart()
     {
-        using var phone = new Phone().Start();
+        // A phone whose numbers have a decimal comma.
+        using var phone = new Phone { Language = "de_DE.UTF-8" }.Start();
         phone.Host.Send("wait 1000");
         var controls = new[] { "A", "Rec", "JoystickControl", "LT", "NavigationButton" };
         var before = controls.Select(c => Bounds(phone, c)).ToArray();

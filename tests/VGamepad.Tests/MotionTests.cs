@@ -76,12 +76,17 @@ public class MotionTests
         phone.Server.WaitFor($"{device}@JoystickControl,0,0,0,0,0~", mark);
         Assert.False(phone.Server.Saw($"{device}@JoystickControl,0.22", mark));
         Assert.False(phone.Server.Saw($"{device}@pressed:N") || phone.Server.Saw($"{device}@released:all~"));
+        // X-axis only keeps the stick level, with Reverse turned on after it too.
+        mark = phone.Server.Count;
+        phone.Host.Send("toggle XaxisSwitch on", "toggle ReverseSwitch on", "tilt 6.94 2 6.94");
+        phone.Server.WaitFor($"{device}@JoystickControl2,0.22,0,0.22,0,0.22~", mark);
     }
 
     [Fact]
     public void JoyConSendsReadingsScaledByTheKeptSensitivity()
     {
-        using var phone = new Phone().WithServer().Paired().Start();
+        // A phone whose numbers have a decimal comma still sends decimal points.
+        using var phone = new Phone { Language = "de_DE.UTF-8" }.WithServer().Paired().Start();
         var device = phone.Device;
         phone.Host.Send("toggle JoyConSwitch on", "slide JoyConSensitivitySlider 1.5", "tilt 0.5 -1.25 9.75", "gyro 0.1 -0.25 2");
         phone.Server.WaitFor($"{device}@JoyCon,-0.5,1.25,-9.75,android~");

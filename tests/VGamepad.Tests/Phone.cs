@@ -97,6 +97,8 @@ sealed class Phone : IDisposable
     public const string Password = "1234";
     public readonly string Data = Directory.CreateTempSubdirectory("vgamepad-").FullName;
     public Started Host, Server;
+    /// <summary>The phone's language as the app gets it (LANG), e.g. one with a decimal comma; the machine's when null.</summary>
+    public string Language;
 
     public Phone()
     {
@@ -131,7 +133,7 @@ sealed class Phone : IDisposable
     /// <summary>Starts the app and waits until its page has appeared.</summary>
     public Phone Start()
     {
-        Host = new Started("VGamepadHost", "", new() { ["VGAMEPAD_DATA"] = Data });
+        Host = new Started("VGamepadHost", "", new() { ["VGAMEPAD_DATA"] = Data, ["LANG"] = Language ?? Environment.GetEnvironmentVariable("LANG") ?? "" });
         Host.WaitFor("ready");
         return this;
     }

@@ -32,7 +32,8 @@ public class StickAndPadTests
         phone.Server.WaitFor($"{device}@JoystickControl,-0.71,-0.71,1,225,2.83~");
     }
 
-    // TouchMainLayout picks the slot under the finger (moves count 100 ms after the down) and lifts to "all".
+    // TouchMainLayout picks the slot under the finger (moves count 100 ms after the down) and lifts to "all", as it
+    // does when the system takes the touch away.
     [Fact]
     public void DPadSendsTheDirectionUnderTheFingerAndReleasesAll()
     {
@@ -44,6 +45,10 @@ public class StickAndPadTests
         phone.Server.WaitFor($"{device}@pressed:ND~");
         phone.Host.Send("touch NavigationButton up 75 140");
         phone.Server.WaitFor($"{device}@released:all~");
+        var mark = phone.Server.Count;
+        phone.Host.Send("touch NavigationButton down 140 75", "wait 150", "touch NavigationButton cancel 140 75");
+        phone.Server.WaitFor($"{device}@pressed:NR~", mark);
+        phone.Server.WaitFor($"{device}@released:all~", mark);
     }
 
     // Downs 30 DIPs from the slot centre each branch of TouchMainLayout computes for this pad, at angles (screen

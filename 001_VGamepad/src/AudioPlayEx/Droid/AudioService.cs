@@ -117,8 +117,10 @@ namespace AudioPlayEx.Droid
                     }
                     catch 
                     {
-                        // Every listed browser failed, so the caller has to handle this exception.
-                        throw new System.Exception();
+                        // None of the listed browsers is there, so any browser opens it; with none
+                        // at all the caller has to handle the exception.
+                        i.SetPackage(null);
+                        global::Android.App.Application.Context.StartActivity(i);
 
                     }
                 }

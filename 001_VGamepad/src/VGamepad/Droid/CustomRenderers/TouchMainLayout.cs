@@ -200,6 +200,7 @@ namespace VGamepad.Droid.CustomRenderers
                 {
                     switch (e.Action)
                     {
+                        case MotionEventActions.Cancel:
                         case MotionEventActions.Up:
                             glow.Layout(left, top, right, bottom);
                             TriggerButton("all", "released");
