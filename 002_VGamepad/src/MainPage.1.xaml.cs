@@ -194,8 +194,8 @@ public partial class MainPage : ContentPage
     {
         if (noBackground)
         {
-            // Once the page is laid out at the controls' places.
-            Dispatcher.Dispatch(SetImagesOnButtons);
+            // Each picture takes its control's place once the page is laid out (SetImageOnButton).
+            SetImagesOnButtons();
         }
         else
         {
